@@ -1,0 +1,53 @@
+using NetFwTypeLib;
+using System;
+
+namespace MigrateToxLab20
+{
+    public class AddFirewallRule
+    {
+		public static string AddrRuleError = string.Empty;
+
+		public static bool		AddFireWallRule( int port_, string RuleName_ )
+		{
+			NetFwTypeLib.INetFwMgr fwMgr = null;
+
+			try
+			{
+				//Get the I-Net Firewall
+				fwMgr = (NetFwTypeLib.INetFwMgr)Activator.CreateInstance( Type.GetTypeFromProgID( "HNetCfg.FwMgr" ) );
+
+			}
+			catch (Exception ex)
+			{
+				AddrRuleError = ex.Message;
+				return false;
+			}
+
+
+			try
+			{
+				//Get the Open Port
+				INetFwOpenPort ToxLabPort = (INetFwOpenPort)Activator.CreateInstance( Type.GetTypeFromProgID( "HNetCfg.FWOpenPort" ) );
+				//Get the Profile
+				NetFwTypeLib.INetFwProfile fwP = fwMgr.LocalPolicy.CurrentProfile;
+				//Add Port
+				ToxLabPort.Scope = NET_FW_SCOPE_.NET_FW_SCOPE_ALL;
+				ToxLabPort.Enabled = true;
+				ToxLabPort.Protocol = NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_TCP;
+				ToxLabPort.Name = RuleName_;
+				ToxLabPort.Port = port_;
+				fwP.GloballyOpenPorts.Add( ToxLabPort );
+				return true;
+			}
+			catch (Exception ex)
+			{
+				AddrRuleError = ex.Message;
+				return false;
+			}//end of try.
+
+
+		}
+
+
+	}//end of class.
+}

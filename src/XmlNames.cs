@@ -1,0 +1,14 @@
+namespace MigrateToxLab20
+{
+    // *******************
+    // XmlNames
+    // *******************    
+    class XmlNames
+    {
+        public const string QueryServer = "QueryServer";
+        public const string QueryClient = "QueryClient";
+        public const string DateServer = "DataServer";
+        public const string SyncServer = "SyncServer";
+        public const string Xlab = "xLab";
+    }
+}
