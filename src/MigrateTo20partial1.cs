@@ -46,95 +46,7 @@ namespace MigrateToxLab20
             btn_ConfirmationNext.Enabled = false;
             StopService();
 
-            // The Copy Applications...
-
-            // LIS Software
-            string xLabSource = Path.Combine(m_Redistributables, "xLab", "xLab");
-            string xLabDest = Path.Combine(m_TorsaLorProgramPath, "xLab", "bin");
-            if (ApplicationExists(xLabDest, "xLab.exe"))
-            {
-                xCopyApps xLabApp = new xCopyApps
-                {
-                    SourcePath = xLabSource,
-                    DestPath = xLabDest,
-                };
-                m_CopyApps.Add(xLabApp);
-            }
-            // QueryServer StandAlone Server
-            string xQsServerSource = Path.Combine(m_Redistributables, "QueryServer", "QueryServer");
-            string xQsServerDest = Path.Combine(m_TorsaLorProgramPath, "xQueryServer", "bin");
-            xCopyApps xQsApp = new xCopyApps
-            {
-                SourcePath = xQsServerSource,
-                DestPath = xQsServerDest,
-            };
-            m_CopyApps.Add(xQsApp);
-
-            // xDataServer StandAlone Server
-            string xDsServerSource = Path.Combine(m_Redistributables, "DataServer", "DataServer");
-            string xDsServerDest = Path.Combine(m_TorsaLorProgramPath, "xDataServer", "bin");
-
-            xCopyApps xDsApp = new xCopyApps
-            {
-                SourcePath = xDsServerSource,
-                DestPath = xDsServerDest,
-            };
-            m_CopyApps.Add(xDsApp);
-
-            // FENVELIXSync.exe -- FENVELIXSync Service to Install
-            string xSyncServerSource = Path.Combine(m_Redistributables, "SyncServer", "SyncServer");
-            string xSyncServerDest = Path.Combine(m_TorsaLorProgramPath, "SyncServer", "bin");
-            xCopyApps xSyncServer = new xCopyApps
-            {
-                SourcePath = xSyncServerSource,
-                DestPath = xSyncServerDest,
-            };
-            m_CopyApps.Add(xSyncServer);
-
-            // WPDS Service to be installed...
-            string xWpDsSource = Path.Combine(m_Redistributables, "WPDS", "WPDS");
-            string xWpDsDest = Path.Combine(m_ProgramDataPath, "WpDsPortal", "app");
-            xCopyApps xWpDsApp = new xCopyApps
-            {
-                SourcePath = xWpDsSource,
-                DestPath = xWpDsDest,
-            };
-            m_CopyApps.Add(xWpDsApp);
-
-            // xEngine
-            string xEngineSource = Path.Combine(m_Redistributables, "xEngine", "xEngine");
-            string xEngineDest = Path.Combine(m_TorsaLorProgramPath, "xEngine", "bin");
-            xCopyApps xEngineApp = new xCopyApps
-            {
-                SourcePath = xEngineSource,
-                DestPath = xEngineDest
-            };
-            m_CopyApps.Add(xEngineApp);
-
-            // xLab Help files
-            string xEngineHelpSource = Path.Combine(m_Redistributables, "xLabHelp", "xLabHelp");
-            string xEngineHelpDest = Path.Combine(m_ProgramDataPath, "Help");
-            xCopyApps xEngineHelpApp = new xCopyApps
-            {
-                SourcePath = xEngineHelpSource,
-                DestPath = xEngineHelpDest
-            };
-            m_CopyApps.Add(xEngineHelpApp);
-
-            // ---------------------- Copy the Report Template and libraries into the ProgramData -----------
-
-            string xReportsSource = Path.Combine(m_Redistributables, "Reports", "Reports");
-            string xReportsDest = Path.Combine(m_ProgramDataPath, "ReportCache");
-            xCopyApps xReportsApp = new xCopyApps
-            {
-                SourcePath = xReportsSource,
-                DestPath = xReportsDest
-            };
-            m_CopyApps.Add(xReportsApp);
-
-            // Copy WpClientDefault.sql that will create the Webpane cient database scheme.
-            string wpDefaultSource = Path.Combine(m_Redistributables, "DbMigrationScripts", "DbMigrationScripts", "migrations", "v20.0.0", "Create", "WpClientDefault.sql");
-            string wpDefaultDest = Path.Combine(m_ProgramDataPath, "xPortalWeb", "WpClientDefault.sql");
+            SetCopyApps(out _, out _);
 
             m_LogP.rtbAdd("STARTING AT: " + DateTime.Now.ToString(), false);
 
@@ -231,6 +143,100 @@ namespace MigrateToxLab20
             // Set the update to be complete
             this.Close();
 
+        }
+        // Fills m_CopyApps and the WpClientDefault.sql paths; shared by Migrate and Migrate Customer.
+        private void SetCopyApps(out string wpDefaultSource, out string wpDefaultDest)
+        {
+            m_CopyApps.Clear();
+            // The Copy Applications...
+
+            // LIS Software
+            string xLabSource = Path.Combine(m_Redistributables, "xLab", "xLab");
+            string xLabDest = Path.Combine(m_TorsaLorProgramPath, "xLab", "bin");
+            if (ApplicationExists(xLabDest, "xLab.exe"))
+            {
+                xCopyApps xLabApp = new xCopyApps
+                {
+                    SourcePath = xLabSource,
+                    DestPath = xLabDest,
+                };
+                m_CopyApps.Add(xLabApp);
+            }
+            // QueryServer StandAlone Server
+            string xQsServerSource = Path.Combine(m_Redistributables, "QueryServer", "QueryServer");
+            string xQsServerDest = Path.Combine(m_TorsaLorProgramPath, "xQueryServer", "bin");
+            xCopyApps xQsApp = new xCopyApps
+            {
+                SourcePath = xQsServerSource,
+                DestPath = xQsServerDest,
+            };
+            m_CopyApps.Add(xQsApp);
+
+            // xDataServer StandAlone Server
+            string xDsServerSource = Path.Combine(m_Redistributables, "DataServer", "DataServer");
+            string xDsServerDest = Path.Combine(m_TorsaLorProgramPath, "xDataServer", "bin");
+
+            xCopyApps xDsApp = new xCopyApps
+            {
+                SourcePath = xDsServerSource,
+                DestPath = xDsServerDest,
+            };
+            m_CopyApps.Add(xDsApp);
+
+            // FENVELIXSync.exe -- FENVELIXSync Service to Install
+            string xSyncServerSource = Path.Combine(m_Redistributables, "SyncServer", "SyncServer");
+            string xSyncServerDest = Path.Combine(m_TorsaLorProgramPath, "SyncServer", "bin");
+            xCopyApps xSyncServer = new xCopyApps
+            {
+                SourcePath = xSyncServerSource,
+                DestPath = xSyncServerDest,
+            };
+            m_CopyApps.Add(xSyncServer);
+
+            // WPDS Service to be installed...
+            string xWpDsSource = Path.Combine(m_Redistributables, "WPDS", "WPDS");
+            string xWpDsDest = Path.Combine(m_ProgramDataPath, "WpDsPortal", "app");
+            xCopyApps xWpDsApp = new xCopyApps
+            {
+                SourcePath = xWpDsSource,
+                DestPath = xWpDsDest,
+            };
+            m_CopyApps.Add(xWpDsApp);
+
+            // xEngine
+            string xEngineSource = Path.Combine(m_Redistributables, "xEngine", "xEngine");
+            string xEngineDest = Path.Combine(m_TorsaLorProgramPath, "xEngine", "bin");
+            xCopyApps xEngineApp = new xCopyApps
+            {
+                SourcePath = xEngineSource,
+                DestPath = xEngineDest
+            };
+            m_CopyApps.Add(xEngineApp);
+
+            // xLab Help files
+            string xEngineHelpSource = Path.Combine(m_Redistributables, "xLabHelp", "xLabHelp");
+            string xEngineHelpDest = Path.Combine(m_ProgramDataPath, "Help");
+            xCopyApps xEngineHelpApp = new xCopyApps
+            {
+                SourcePath = xEngineHelpSource,
+                DestPath = xEngineHelpDest
+            };
+            m_CopyApps.Add(xEngineHelpApp);
+
+            // ---------------------- Copy the Report Template and libraries into the ProgramData -----------
+
+            string xReportsSource = Path.Combine(m_Redistributables, "Reports", "Reports");
+            string xReportsDest = Path.Combine(m_ProgramDataPath, "ReportCache");
+            xCopyApps xReportsApp = new xCopyApps
+            {
+                SourcePath = xReportsSource,
+                DestPath = xReportsDest
+            };
+            m_CopyApps.Add(xReportsApp);
+
+            // Copy WpClientDefault.sql that will create the Webpane cient database scheme.
+            wpDefaultSource = Path.Combine(m_Redistributables, "DbMigrationScripts", "DbMigrationScripts", "migrations", "v20.0.0", "Create", "WpClientDefault.sql");
+            wpDefaultDest = Path.Combine(m_ProgramDataPath, "xPortalWeb", "WpClientDefault.sql");
         }
         #endregion
     }

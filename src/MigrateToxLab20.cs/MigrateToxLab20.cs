@@ -2,26 +2,19 @@ namespace MigrateToxLab20
 {
     using BackUpMySqlDb;
     using C1.Win.C1FlexGrid;
-    using CommonFunctions;
-    using DevComponents.DotNetBar;
-    using DevComponents.DotNetBar.Controls;
-    using DevComponents.DotNetBar.Metro;
     using DirectoryClone;
     using LoggingAndProgress;
-    using MessageDisplay;
     using MySql.Conn;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using System.Collections.Generic;
     using System.Runtime.CompilerServices;
     using System.Windows.Forms;
-    using TextStyleManager;
     using xEngine.Framework;
     using xLab.Common;
     using xLab.Enums;
     using xLab.Types;
     using xWidgets;
-    using xWidgets.FilesAndFolders;
 
     public partial class MigrateTo20 : Form, IBackupCallBack, ICloneCallBack
     {

@@ -14,7 +14,7 @@ namespace MigrateToxLab20
 			try
 			{
 				//Get the I-Net Firewall
-				fwMgr = (NetFwTypeLib.INetFwMgr)Activator.CreateInstance( Type.GetTypeFromProgID( "HNetCfg.FwMgr" ) );
+				fwMgr = new NetFwTypeLib.FwMgr();
 
 			}
 			catch (Exception ex)
@@ -27,7 +27,7 @@ namespace MigrateToxLab20
 			try
 			{
 				//Get the Open Port
-				INetFwOpenPort ToxLabPort = (INetFwOpenPort)Activator.CreateInstance( Type.GetTypeFromProgID( "HNetCfg.FWOpenPort" ) );
+				INetFwOpenPort ToxLabPort = new FWOpenPort();
 				//Get the Profile
 				NetFwTypeLib.INetFwProfile fwP = fwMgr.LocalPolicy.CurrentProfile;
 				//Add Port

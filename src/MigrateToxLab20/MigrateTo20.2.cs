@@ -14,8 +14,6 @@ using DirectoryClone;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using LoggingAndProgress;
-using DevComponents.DotNetBar;
-using TextStyleManager;
 
 namespace MigrateToxLab20
 {
@@ -150,6 +148,9 @@ namespace MigrateToxLab20
             else
                 gb_FacilityInfo.Visible = true;
         }
+        private const string sqlCheckForPortal = "\r\nSELECT SCHEMA_NAME\r\n  FROM INFORMATION_SCHEMA.SCHEMATA\r\n WHERE SCHEMA_NAME = 'portal'";
+        private const string apendor = "_Def";
+        private const string sqlGetClients = $"\r\nSELECT\r\n    `db_name`\r\nFROM\r\n    `portal`.`clients`\r\nWHERE\r\n    `db_name` != '{apendor}'";
         private async Task<DbBackupResp> DbBackup(string cn_, string backupPath)
         {
             string dbName = "xLab";
@@ -178,7 +179,6 @@ namespace MigrateToxLab20
                 return new DbBackupResp { Success = false, Message = $"Backing up {dbName} FAILED!" };
             }
 
-            string sqlCheckForPortal = "\r\nSELECT SCHEMA_NAME\r\n  FROM INFORMATION_SCHEMA.SCHEMATA\r\n WHERE SCHEMA_NAME = 'portal'";
             if (MySqlCon.dtQuery(cn_, sqlCheckForPortal).Rows.Count>0)
             {
                 dbName = "portal";
@@ -204,8 +204,6 @@ namespace MigrateToxLab20
                     });
                     return new DbBackupResp { Success = false, Message = $"Backing up {dbName} FAILED!" };
                 }
-                string apendor = "_Def";
-                string sqlGetClients = $"\r\nSELECT\r\n    `db_name`\r\nFROM\r\n    `portal`.`clients`\r\nWHERE\r\n    `db_name` != '{apendor}'";
                 var clientDt = MySqlCon.dtQuery(m_DbRootCn, sqlGetClients);
                 foreach(DataRow client in clientDt.Rows)
                 {

@@ -318,6 +318,13 @@ namespace MigrateToxLab20
                     Environment.Exit(-1);
                 }
 
+                m_HasPortal = MySqlCon.dtQuery(m_DbRootCn, sqlCheckForPortal).Rows.Count > 0;
+                if (m_HasPortal)
+                {
+                    foreach (DataRow client in MySqlCon.dtQuery(m_DbRootCn, sqlGetClients).Rows)
+                        m_ClientDbs.Add(client.ToDbString("db_name"));
+                }
+
             }
             catch
             { }

@@ -10,7 +10,6 @@ using DirectoryClone;
 using LoggingAndProgress;
 using BackUpMySqlDb;
 using xWidgets;
-using DevComponents.DotNetBar.SuperGrid;
 
 namespace MigrateToxLab20
 {
@@ -77,7 +76,7 @@ namespace MigrateToxLab20
             {
                 if (fg_Users.Rows[i]["FacilityId"].OtoInt() == (int)eBsAdditions.QuestionMarked)
                 {
-                    lbl_Error.Visible = true;
+                    lbl_UserError.Visible = true;
                     return;
                 }
             }

@@ -94,32 +94,9 @@ namespace MigrateToxLab20
 
             // Update scripts: xlab- scripts first, then the rest
             string cust = string.Empty;
-            List<string> scripts = GetUpdateScripts(Path.Combine(m_UpdateScriptsPath, cust));
-            foreach (string script in scripts)
+            if (!await RunScriptsIn(Path.Combine(m_UpdateScriptsPath, cust), backUp))
             {
-                if (!script.Contains("xlab-"))
-                {
-                    continue;
-                }
-                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Running {script}", false));
-                if (!await backUp.RunScriptDb("xlab", script))
-                {
-                    this.InvokeIfRequired(code => m_LogP.rtbAdd($"Failed Running {script}", true));
-                    return;
-                }
-            }
-            foreach (string script in scripts)
-            {
-                if (script.Contains("xlab-"))
-                {
-                    continue;
-                }
-                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Running {script}", false));
-                if (!await backUp.RunScriptDb("xlab", script))
-                {
-                    this.InvokeIfRequired(code => m_LogP.rtbAdd($"Failed Running {script}", true));
-                    return;
-                }
+                return;
             }
 
             this.InvokeIfRequired(code => m_LogP.rtbAdd("Updating Wp Default Script", false));
@@ -162,27 +139,9 @@ namespace MigrateToxLab20
                 btn_NextToDetail.Visible = false;
             });
 
-                foreach (var app in m_CopyApps)
-                {
-                    this.InvokeIfRequired(code => m_LogP.rtbAdd($"Copying {app.DestPath}", false));
-                    if (!await CloneDirectory.CloneDirAsync(app.SourcePath, app.DestPath, stateChanged))
-                    {
-                        this.InvokeIfRequired(code => m_LogP.rtbAdd($"Failed Copying {app.DestPath}", true));
-                        return;
-                    }
-                }
-                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Creating or Updating {m_WebPortal_json}", false));
-                if (!CreateJson.CreateProductionJson(m_WebPortal_json, m_wpdsHttpPort.ToString(), null, null, null, false))
-                {
-                    this.InvokeIfRequired(code => m_LogP.rtbAdd($"Exception creating appsettings:{Environment.NewLine}{CreateJson.JsonError}", true));
-                    return;
-                }
-                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Creating or Updating {m_wbds_Settings_json}", false));
-                if (!CreateJson.CreateWpDsSettings(m_wbds_Settings_json, m_wpdsSocketPort.ToString()))
-                {
-                    this.InvokeIfRequired(code => m_LogP.rtbAdd($"Exception creating appsettings:{Environment.NewLine}{CreateJson.JsonError}", true));
-                    return;
-                }
+                if (!await CopyApplications()) return;
+                if (!await HandleProductionJson()) return;
+                if (!await HandleWpDsJson()) return;
 
                 this.InvokeIfRequired(code => m_LogP.rtbAdd("Checking Query Server", false));
                 string queryServerExe = Path.Combine(m_TorsaLorProgramPath, "xQueryServer", "bin", "QueryServer.exe");
@@ -260,192 +219,7 @@ namespace MigrateToxLab20
                     return;
                 }
 
-                using (MySqlClientProxy mcp = new MySqlClientProxy())
-                {
-                string qry;
-
-                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Reading old xdataserver record to obtain url and update name", false));
-
-                qry = $@"
-SELECT
-    *
-FROM
-    xdataserver
-WHERE
-    xds_port = '10000'
-";
-
-                DataTable dtxDataServer = mcp.DtQuery(qry);
-
-                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Updating old xdataserver record name", false));
-
-                qry = $@"
-UPDATE
-    xdataserver
-SET
-    xds_name = 'XLABDS'
-WHERE
-    xds_id = @ID";
-
-                mcp.ClearParameters();
-                mcp.SetAndAdd("@ID", dtxDataServer.Rows[0].ToInt("xds_id", true), mcp);
-                mcp.Update(qry);
-
-                string myGuid = Guid.NewGuid().ToString("D");
-
-                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Creating xdataserver record for the DataBase", false));
-
-                qry = @"
-INSERT INTO xDataServer
-SET
-    xds_guid = @Guid,
-    xds_ip = @URL,
-    xds_port = @Port,
-    xds_dtcreated = @DtCreated,
-    xds_name = @Name,
-    xds_tls = @Tls";
-                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Inserting new xdataserver record for the DataBase", false));
-                mcp.ClearParameters();
-                mcp.SetAndAdd("@Guid", myGuid, mcp);
-                mcp.SetAndAdd("@URL", dtxDataServer.Rows[0].ToDbString("xds_ip"), mcp);
-                mcp.SetAndAdd("@Port", "3306", mcp);
-                mcp.SetAndAdd("@DtCreated", DateTime.Now, mcp);
-                mcp.SetAndAdd("@Name", "XLABDB", mcp);
-                mcp.SetAndAdd("@Tls", false, mcp);
-                this.InvokeIfRequired(code => mcp.DmpCmds());
-                mcp.Insert(qry);
-
-                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Inserting new WPDS Records", false));
-                mcp.ClearParameters();
-                mcp.SetAndAdd("@Guid", Guid.NewGuid().ToString("B"), mcp);
-                mcp.SetAndAdd("@URL", dtxDataServer.Rows[0].ToDbString("xds_ip"), mcp);
-                mcp.SetAndAdd("@Port", "10020", mcp);
-                mcp.SetAndAdd("@DtCreated", DateTime.Now, mcp);
-                mcp.SetAndAdd("@Name", "WPDS", mcp);
-                mcp.SetAndAdd("@Tls", true, mcp);
-                this.InvokeIfRequired(code => mcp.DmpCmds());
-                mcp.Insert(qry);
-
-                mcp.ClearParameters();
-                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Inserting new WPDS-API Records", false));
-                mcp.SetAndAdd("@Guid", Guid.NewGuid().ToString("B"), mcp);
-                mcp.SetAndAdd("@URL", @"local.webportal.example", mcp);
-                mcp.SetAndAdd("@Port", "9011", mcp);
-                mcp.SetAndAdd("@DtCreated", DateTime.Now, mcp);
-                mcp.SetAndAdd("@Name", "WPDS-API", mcp);
-                mcp.SetAndAdd("@Tls", true, mcp);
-                this.InvokeIfRequired(code => mcp.DmpCmds());
-                mcp.Insert(qry);
-
-                qry = @"
-SELECT 
-    m_id
-FROM mainmenu
- WHERE
-    m_Item = 'cOrderEntry'
-";
-
-                int mid = mcp.GetScalarInt(qry);
-
-                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Inserting DataServer User", false));
-
-                qry = @"
-INSERT INTO
- users
-SET
-    UFname = @UFname,
-    ULname = @ULname,
-    ULogin = @ULogin,
-    UPassword = @UPassword,
-    UPermission = @UPermission,
-    UType = @UType,
-    USignPass = @USignPass,
-    ucode = @Ucode,
-    ugroup = @Ugroup,
-    ustartup = @UStartup,
-    clientUID = @ClientUid,
-    lastmodified = @Lastmodified,
-    uDNU = @UDNU";
-
-                mcp.ClearParameters();
-                mcp.SetAndAdd("@UFname", "DataServer", mcp);
-                mcp.SetAndAdd("@ULname", "DataServer", mcp);
-                mcp.SetAndAdd("@ULogin", "ds", mcp);
-                mcp.SetAndAdd("@UPassword", "<DATASERVER_USER_PASSWORD>", mcp);
-                mcp.SetAndAdd("@UPermission", 0, mcp);
-                mcp.SetAndAdd("@UType", 4, mcp);
-                mcp.SetAndAdd("@USignPass", "", mcp);
-                mcp.SetAndAdd("@Ucode", "{DataServer}", mcp);
-                mcp.SetAndAdd("@Ugroup", 4, mcp);
-                mcp.SetAndAdd("@UStartup", mid, mcp);
-                mcp.SetAndAdd("@ClientUid", "", mcp);
-                mcp.SetAndAdd("@UDNU", true, mcp);
-                mcp.SetAndAdd("@Lastmodified", DateTime.Now, mcp);
-                this.InvokeIfRequired(code => mcp.DmpCmds());
-                mcp.Insert(qry);
-
-                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Inserting FENVELIX User", false));
-
-                qry = @"
-INSERT INTO
- users
-SET
-    UFname = @UFname,
-    ULname = @ULname,
-    ULogin = @ULogin,
-    UPassword = @UPassword,
-    UPermission = @UPermission,
-    UType = @UType,
-    USignPass = @USignPass,
-    ucode = @Ucode,
-    ugroup = @Ugroup,
-    ustartup = @UStartup,
-    clientUID = @ClientUid,
-    lastmodified = @Lastmodified,
-    uDNU = @UDNU";
-
-                mcp.ClearParameters();
-                mcp.SetAndAdd("@UFname", "FENVELIX", mcp);
-                mcp.SetAndAdd("@ULname", "Support", mcp);
-                mcp.SetAndAdd("@ULogin", "FENVELIX", mcp);
-                mcp.SetAndAdd("@UPassword", "<SUPPORT_USER_PASSWORD>", mcp);
-                mcp.SetAndAdd("@UPermission", 0, mcp);
-                mcp.SetAndAdd("@UType", 4, mcp);
-                mcp.SetAndAdd("@USignPass", "", mcp);
-                mcp.SetAndAdd("@Ucode", "FENVELIX", mcp);
-                mcp.SetAndAdd("@Ugroup", 4, mcp);
-                mcp.SetAndAdd("@UStartup", mid, mcp);
-                mcp.SetAndAdd("@ClientUid", "", mcp);
-                mcp.SetAndAdd("@UDNU", false, mcp);
-                mcp.SetAndAdd("@Lastmodified", DateTime.Now, mcp);
-                this.InvokeIfRequired(code => mcp.DmpCmds());
-                mcp.Insert(qry);
-
-                qry = @"
-INSERT INTO `paramsys`
-(`type`,`key`,`value`,lastmodified)
-VALUES ('workstation','licenses',@Count,NOW());";
-
-                string qry2 = @"
-SELECT
-    Count(*)
-FROM `xclient`
-";
-                int iCount = mcp.GetScalarInt(qry2);
-
-                mcp.ClearParameters();
-                mcp.SetAndAdd("@Count", iCount, mcp);
-                mcp.Insert(qry);
-
-                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Updating xoets tabs", false));
-
-                qry = @"
-UPDATE
-    `xoets`
-SET
-    `xoe_tab` = 1";
-                mcp.Update(qry);
-                }
+                if (!await CreateInitialXdata()) return;
 
 
                 this.InvokeIfRequired(code =>
