@@ -32,10 +32,7 @@ namespace MigrateToxLab20
         {
             string syncServerExe = Path.Combine(m_TorsaLorProgramPath, "SyncServer", "bin", "FENVELIXSync.exe");
             if (!ServiceInstaller.ServiceIsInstalled("SyncServer"))
-            {
-                this.InvokeIfRequired(code => m_LogP.rtbAdd("Installing SyncServer Service", false));
                 ServiceInstaller.Install("SyncServer", "FENVELIX-SyncServer", syncServerExe, "", false);
-            }
             int? port = SyncServerPort();
             if (port == null)
             {

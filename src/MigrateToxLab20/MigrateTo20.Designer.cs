@@ -107,7 +107,7 @@ namespace MigrateToxLab20
             this.label15.AutoSize = true; this.label15.Location = new Point(14, 45); this.label15.Name = "label15"; this.label15.Text = "Backs up this site, moves xLab 19 to version 20, then assigns its records to facilities.";
             // gb_Migration (first page)
             this.gb_Migration.Location = new Point(12, 75); this.gb_Migration.Name = "gb_Migration"; this.gb_Migration.Size = new Size(978, 180); this.gb_Migration.Text = "Migration";
-            this.gb_Migration.Controls.AddRange(new Control[] { this.label7, this.label19, this.cb_UpdateCustomer, this.label10, this.ntb_SyncServerPort, this.ckb_Backup, this.btn_ConfirmationNext, this.button1, this.btn_Step1Cancel });
+            this.gb_Migration.Controls.AddRange(new Control[] { this.label7, this.label19, this.cb_UpdateCustomer, this.label10, this.ntb_SyncServerPort, this.ckb_Backup, this.btn_ConfirmationNext, this.btn_NextToDetail, this.button1, this.btn_Step1Cancel });
             this.label7.AutoSize = true; this.label7.Location = new Point(20, 25); this.label7.Name = "label7"; this.label7.Text = "Select the customer whose update scripts to run and the SyncServer port, then click Migrate Customer.";
             this.label19.AutoSize = true; this.label19.Location = new Point(20, 60); this.label19.Name = "label19"; this.label19.Text = "Customer";
             this.cb_UpdateCustomer.DropDownStyle = ComboBoxStyle.DropDownList; this.cb_UpdateCustomer.Location = new Point(140, 57); this.cb_UpdateCustomer.Name = "cb_UpdateCustomer"; this.cb_UpdateCustomer.Size = new Size(300, 21);
@@ -123,7 +123,7 @@ namespace MigrateToxLab20
             // progress on the form
             this.Pb_Download.Location = new Point(12, 262); this.Pb_Download.Name = "Pb_Download"; this.Pb_Download.Size = new Size(979, 18);
             this.rtb_Progress.BackColor = Color.White; this.rtb_Progress.Location = new Point(12, 286); this.rtb_Progress.Name = "rtb_Progress"; this.rtb_Progress.ReadOnly = true; this.rtb_Progress.Size = new Size(979, 358); this.rtb_Progress.Text = "";
-            this.btn_NextToDetail.Location = new Point(881, 652); this.btn_NextToDetail.Name = "btn_NextToDetail"; this.btn_NextToDetail.Size = new Size(110, 28); this.btn_NextToDetail.Text = "Next"; this.btn_NextToDetail.Visible = false;
+            this.btn_NextToDetail.Location = new Point(580, 140); this.btn_NextToDetail.Name = "btn_NextToDetail"; this.btn_NextToDetail.Size = new Size(110, 28); this.btn_NextToDetail.Text = "Next"; this.btn_NextToDetail.Visible = false;
             this.btn_NextToDetail.Click += this.btn_NextToDetail_Click;
             // gb_PickFacility (over the progress box)
             this.gb_PickFacility.Location = new Point(12, 286); this.gb_PickFacility.Name = "gb_PickFacility"; this.gb_PickFacility.Size = new Size(979, 358); this.gb_PickFacility.Text = "Default Facility"; this.gb_PickFacility.Visible = false;
@@ -216,7 +216,7 @@ namespace MigrateToxLab20
             // MigrateTo20 (pages first: they lie over the progress box)
             this.AutoScaleMode = AutoScaleMode.None;
             this.ClientSize = new Size(1004, 721);
-            this.Controls.AddRange(new Control[] { this.gb_PickFacility, this.gb_Finish, this.gb_MigrationDone, this.gb_FacilityInfo, this.gb_Devices, this.gb_FacilityUsers, this.gb_Locations, this.gb_Physicians, this.gb_UserStations, this.gb_Migration, this.Pb_Download, this.rtb_Progress, this.btn_NextToDetail, this.label15, this.label16 });
+            this.Controls.AddRange(new Control[] { this.gb_PickFacility, this.gb_Finish, this.gb_MigrationDone, this.gb_FacilityInfo, this.gb_Devices, this.gb_FacilityUsers, this.gb_Locations, this.gb_Physicians, this.gb_UserStations, this.gb_Migration, this.Pb_Download, this.rtb_Progress, this.label15, this.label16 });
             this.FormBorderStyle = FormBorderStyle.FixedSingle;
             this.MaximizeBox = false;
             this.Name = "MigrateTo20";
