@@ -15,13 +15,11 @@ namespace BackUpMySqlDb
 
     public class BackUp
     {
-        private readonly IBackupCallBack m_CallBack;
         private readonly bool m_Verbose;
 
         /// <param name="verbose">true: write each step (and the error of a failure) to the console and the trace listeners.</param>
         public BackUp(IBackupCallBack callBack, bool verbose)
         {
-            m_CallBack = callBack;
             m_Verbose = verbose;
         }
 

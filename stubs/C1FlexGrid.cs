@@ -55,13 +55,7 @@ namespace C1.Win.C1FlexGrid
         public int Count
         {
             get => List.Count;
-            set
-            {
-                m_Grid.CancelEditing();
-                if (value < List.Count) List.RemoveRange(value, List.Count - value);
-                while (List.Count < value) List.Add(new Row(m_Grid));
-                m_Grid.Changed();
-            }
+            set => m_Grid.Resize(List, value, () => new Row(m_Grid));
         }
         public Row this[int index] => List[index];
         public Row Add() { Count++; return List[List.Count - 1]; }
@@ -76,13 +70,7 @@ namespace C1.Win.C1FlexGrid
         public int Count
         {
             get => List.Count;
-            set
-            {
-                m_Grid.CancelEditing();
-                if (value < List.Count) List.RemoveRange(value, List.Count - value);
-                while (List.Count < value) List.Add(new Column(m_Grid));
-                m_Grid.Changed();
-            }
+            set => m_Grid.Resize(List, value, () => new Column(m_Grid));
         }
         public Column this[int index] => List[index];
         public Column this[string name] =>
@@ -147,6 +135,15 @@ namespace C1.Win.C1FlexGrid
             editor.Visible = false;
             Changed();
             AfterEdit?.Invoke(this, new RowColEventArgs(row, col));
+        }
+
+        /// <summary>Cuts the list to <paramref name="count"/> items or adds new ones up to it (rows or columns).</summary>
+        internal void Resize<T>(List<T> list, int count, Func<T> make)
+        {
+            CancelEditing();
+            if (count < list.Count) list.RemoveRange(count, list.Count - count);
+            while (list.Count < count) list.Add(make());
+            Changed();
         }
 
         internal void CancelEditing()

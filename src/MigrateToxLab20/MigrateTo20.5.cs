@@ -254,184 +254,184 @@ SET
         {
             try
             {
-                    using (MySqlClientProxy mcp = new MySqlClientProxy())
-                    {
-                    string qry;
+                using (MySqlClientProxy mcp = new MySqlClientProxy())
+                {
+                string qry;
 
-                    this.InvokeIfRequired(code => m_LogP.rtbAdd($"Reading old xdataserver record to obtain url and update name", false));
+                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Reading old xdataserver record to obtain url and update name", false));
 
-                    qry = $@"
-    SELECT
-        *
-    FROM
-        xdataserver
-    WHERE
-        xds_port = '10000'
-    ";
+                qry = $@"
+SELECT
+    *
+FROM
+    xdataserver
+WHERE
+    xds_port = '10000'
+";
 
-                    DataTable dtxDataServer = mcp.DtQuery(qry);
+                DataTable dtxDataServer = mcp.DtQuery(qry);
 
-                    this.InvokeIfRequired(code => m_LogP.rtbAdd($"Updating old xdataserver record name", false));
+                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Updating old xdataserver record name", false));
 
-                    qry = $@"
-    UPDATE
-        xdataserver
-    SET
-        xds_name = 'XLABDS'
-    WHERE
-        xds_id = @ID";
+                qry = $@"
+UPDATE
+    xdataserver
+SET
+    xds_name = 'XLABDS'
+WHERE
+    xds_id = @ID";
 
-                    mcp.ClearParameters();
-                    mcp.SetAndAdd("@ID", dtxDataServer.Rows[0].ToInt("xds_id", true), mcp);
-                    mcp.Update(qry);
+                mcp.ClearParameters();
+                mcp.SetAndAdd("@ID", dtxDataServer.Rows[0].ToInt("xds_id", true), mcp);
+                mcp.Update(qry);
 
-                    string myGuid = Guid.NewGuid().ToString("D");
+                string myGuid = Guid.NewGuid().ToString("D");
 
-                    this.InvokeIfRequired(code => m_LogP.rtbAdd($"Creating xdataserver record for the DataBase", false));
+                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Creating xdataserver record for the DataBase", false));
 
-                    qry = XdsInsert;
-                    this.InvokeIfRequired(code => m_LogP.rtbAdd($"Inserting new xdataserver record for the DataBase", false));
-                    mcp.ClearParameters();
-                    mcp.SetAndAdd("@Guid", myGuid, mcp);
-                    mcp.SetAndAdd("@URL", dtxDataServer.Rows[0].ToDbString("xds_ip"), mcp);
-                    mcp.SetAndAdd("@Port", "3306", mcp);
-                    mcp.SetAndAdd("@DtCreated", DateTime.Now, mcp);
-                    mcp.SetAndAdd("@Name", "XLABDB", mcp);
-                    mcp.SetAndAdd("@Tls", false, mcp);
-                    this.InvokeIfRequired(code => mcp.DmpCmds());
-                    mcp.Insert(qry);
+                qry = XdsInsert;
+                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Inserting new xdataserver record for the DataBase", false));
+                mcp.ClearParameters();
+                mcp.SetAndAdd("@Guid", myGuid, mcp);
+                mcp.SetAndAdd("@URL", dtxDataServer.Rows[0].ToDbString("xds_ip"), mcp);
+                mcp.SetAndAdd("@Port", "3306", mcp);
+                mcp.SetAndAdd("@DtCreated", DateTime.Now, mcp);
+                mcp.SetAndAdd("@Name", "XLABDB", mcp);
+                mcp.SetAndAdd("@Tls", false, mcp);
+                this.InvokeIfRequired(code => mcp.DmpCmds());
+                mcp.Insert(qry);
 
-                    this.InvokeIfRequired(code => m_LogP.rtbAdd($"Inserting new WPDS Records", false));
-                    mcp.ClearParameters();
-                    mcp.SetAndAdd("@Guid", Guid.NewGuid().ToString("B"), mcp);
-                    mcp.SetAndAdd("@URL", dtxDataServer.Rows[0].ToDbString("xds_ip"), mcp);
-                    mcp.SetAndAdd("@Port", "10020", mcp);
-                    mcp.SetAndAdd("@DtCreated", DateTime.Now, mcp);
-                    mcp.SetAndAdd("@Name", "WPDS", mcp);
-                    mcp.SetAndAdd("@Tls", true, mcp);
-                    this.InvokeIfRequired(code => mcp.DmpCmds());
-                    mcp.Insert(qry);
+                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Inserting new WPDS Records", false));
+                mcp.ClearParameters();
+                mcp.SetAndAdd("@Guid", Guid.NewGuid().ToString("B"), mcp);
+                mcp.SetAndAdd("@URL", dtxDataServer.Rows[0].ToDbString("xds_ip"), mcp);
+                mcp.SetAndAdd("@Port", "10020", mcp);
+                mcp.SetAndAdd("@DtCreated", DateTime.Now, mcp);
+                mcp.SetAndAdd("@Name", "WPDS", mcp);
+                mcp.SetAndAdd("@Tls", true, mcp);
+                this.InvokeIfRequired(code => mcp.DmpCmds());
+                mcp.Insert(qry);
 
-                    mcp.ClearParameters();
-                    this.InvokeIfRequired(code => m_LogP.rtbAdd($"Inserting new WPDS-API Records", false));
-                    mcp.SetAndAdd("@Guid", Guid.NewGuid().ToString("B"), mcp);
-                    mcp.SetAndAdd("@URL", @"local.webportal.example", mcp);
-                    mcp.SetAndAdd("@Port", "9011", mcp);
-                    mcp.SetAndAdd("@DtCreated", DateTime.Now, mcp);
-                    mcp.SetAndAdd("@Name", "WPDS-API", mcp);
-                    mcp.SetAndAdd("@Tls", true, mcp);
-                    this.InvokeIfRequired(code => mcp.DmpCmds());
-                    mcp.Insert(qry);
+                mcp.ClearParameters();
+                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Inserting new WPDS-API Records", false));
+                mcp.SetAndAdd("@Guid", Guid.NewGuid().ToString("B"), mcp);
+                mcp.SetAndAdd("@URL", @"local.webportal.example", mcp);
+                mcp.SetAndAdd("@Port", "9011", mcp);
+                mcp.SetAndAdd("@DtCreated", DateTime.Now, mcp);
+                mcp.SetAndAdd("@Name", "WPDS-API", mcp);
+                mcp.SetAndAdd("@Tls", true, mcp);
+                this.InvokeIfRequired(code => mcp.DmpCmds());
+                mcp.Insert(qry);
 
-                    qry = @"
-    SELECT 
-        m_id
-    FROM mainmenu
-     WHERE
-        m_Item = 'cOrderEntry'
-    ";
+                qry = @"
+SELECT 
+    m_id
+FROM mainmenu
+ WHERE
+    m_Item = 'cOrderEntry'
+";
 
-                    int mid = mcp.GetScalarInt(qry);
+                int mid = mcp.GetScalarInt(qry);
 
-                    this.InvokeIfRequired(code => m_LogP.rtbAdd($"Inserting DataServer User", false));
+                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Inserting DataServer User", false));
 
-                    qry = @"
-    INSERT INTO
-     users
-    SET
-        UFname = @UFname,
-        ULname = @ULname,
-        ULogin = @ULogin,
-        UPassword = @UPassword,
-        UPermission = @UPermission,
-        UType = @UType,
-        USignPass = @USignPass,
-        ucode = @Ucode,
-        ugroup = @Ugroup,
-        ustartup = @UStartup,
-        clientUID = @ClientUid,
-        lastmodified = @Lastmodified,
-        uDNU = @UDNU";
+                qry = @"
+INSERT INTO
+ users
+SET
+    UFname = @UFname,
+    ULname = @ULname,
+    ULogin = @ULogin,
+    UPassword = @UPassword,
+    UPermission = @UPermission,
+    UType = @UType,
+    USignPass = @USignPass,
+    ucode = @Ucode,
+    ugroup = @Ugroup,
+    ustartup = @UStartup,
+    clientUID = @ClientUid,
+    lastmodified = @Lastmodified,
+    uDNU = @UDNU";
 
-                    mcp.ClearParameters();
-                    mcp.SetAndAdd("@UFname", "DataServer", mcp);
-                    mcp.SetAndAdd("@ULname", "DataServer", mcp);
-                    mcp.SetAndAdd("@ULogin", "ds", mcp);
-                    mcp.SetAndAdd("@UPassword", "<DATASERVER_USER_PASSWORD>", mcp);
-                    mcp.SetAndAdd("@UPermission", 0, mcp);
-                    mcp.SetAndAdd("@UType", 4, mcp);
-                    mcp.SetAndAdd("@USignPass", "", mcp);
-                    mcp.SetAndAdd("@Ucode", "{DataServer}", mcp);
-                    mcp.SetAndAdd("@Ugroup", 4, mcp);
-                    mcp.SetAndAdd("@UStartup", mid, mcp);
-                    mcp.SetAndAdd("@ClientUid", "", mcp);
-                    mcp.SetAndAdd("@UDNU", true, mcp);
-                    mcp.SetAndAdd("@Lastmodified", DateTime.Now, mcp);
-                    this.InvokeIfRequired(code => mcp.DmpCmds());
-                    mcp.Insert(qry);
+                mcp.ClearParameters();
+                mcp.SetAndAdd("@UFname", "DataServer", mcp);
+                mcp.SetAndAdd("@ULname", "DataServer", mcp);
+                mcp.SetAndAdd("@ULogin", "ds", mcp);
+                mcp.SetAndAdd("@UPassword", "<DATASERVER_USER_PASSWORD>", mcp);
+                mcp.SetAndAdd("@UPermission", 0, mcp);
+                mcp.SetAndAdd("@UType", 4, mcp);
+                mcp.SetAndAdd("@USignPass", "", mcp);
+                mcp.SetAndAdd("@Ucode", "{DataServer}", mcp);
+                mcp.SetAndAdd("@Ugroup", 4, mcp);
+                mcp.SetAndAdd("@UStartup", mid, mcp);
+                mcp.SetAndAdd("@ClientUid", "", mcp);
+                mcp.SetAndAdd("@UDNU", true, mcp);
+                mcp.SetAndAdd("@Lastmodified", DateTime.Now, mcp);
+                this.InvokeIfRequired(code => mcp.DmpCmds());
+                mcp.Insert(qry);
 
-                    this.InvokeIfRequired(code => m_LogP.rtbAdd($"Inserting FENVELIX User", false));
+                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Inserting FENVELIX User", false));
 
-                    qry = @"
-    INSERT INTO
-     users
-    SET
-        UFname = @UFname,
-        ULname = @ULname,
-        ULogin = @ULogin,
-        UPassword = @UPassword,
-        UPermission = @UPermission,
-        UType = @UType,
-        USignPass = @USignPass,
-        ucode = @Ucode,
-        ugroup = @Ugroup,
-        ustartup = @UStartup,
-        clientUID = @ClientUid,
-        lastmodified = @Lastmodified,
-        uDNU = @UDNU";
+                qry = @"
+INSERT INTO
+ users
+SET
+    UFname = @UFname,
+    ULname = @ULname,
+    ULogin = @ULogin,
+    UPassword = @UPassword,
+    UPermission = @UPermission,
+    UType = @UType,
+    USignPass = @USignPass,
+    ucode = @Ucode,
+    ugroup = @Ugroup,
+    ustartup = @UStartup,
+    clientUID = @ClientUid,
+    lastmodified = @Lastmodified,
+    uDNU = @UDNU";
 
-                    mcp.ClearParameters();
-                    mcp.SetAndAdd("@UFname", "FENVELIX", mcp);
-                    mcp.SetAndAdd("@ULname", "Support", mcp);
-                    mcp.SetAndAdd("@ULogin", "FENVELIX", mcp);
-                    mcp.SetAndAdd("@UPassword", "<SUPPORT_USER_PASSWORD>", mcp);
-                    mcp.SetAndAdd("@UPermission", 0, mcp);
-                    mcp.SetAndAdd("@UType", 4, mcp);
-                    mcp.SetAndAdd("@USignPass", "", mcp);
-                    mcp.SetAndAdd("@Ucode", "FENVELIX", mcp);
-                    mcp.SetAndAdd("@Ugroup", 4, mcp);
-                    mcp.SetAndAdd("@UStartup", mid, mcp);
-                    mcp.SetAndAdd("@ClientUid", "", mcp);
-                    mcp.SetAndAdd("@UDNU", false, mcp);
-                    mcp.SetAndAdd("@Lastmodified", DateTime.Now, mcp);
-                    this.InvokeIfRequired(code => mcp.DmpCmds());
-                    mcp.Insert(qry);
+                mcp.ClearParameters();
+                mcp.SetAndAdd("@UFname", "FENVELIX", mcp);
+                mcp.SetAndAdd("@ULname", "Support", mcp);
+                mcp.SetAndAdd("@ULogin", "FENVELIX", mcp);
+                mcp.SetAndAdd("@UPassword", "<SUPPORT_USER_PASSWORD>", mcp);
+                mcp.SetAndAdd("@UPermission", 0, mcp);
+                mcp.SetAndAdd("@UType", 4, mcp);
+                mcp.SetAndAdd("@USignPass", "", mcp);
+                mcp.SetAndAdd("@Ucode", "FENVELIX", mcp);
+                mcp.SetAndAdd("@Ugroup", 4, mcp);
+                mcp.SetAndAdd("@UStartup", mid, mcp);
+                mcp.SetAndAdd("@ClientUid", "", mcp);
+                mcp.SetAndAdd("@UDNU", false, mcp);
+                mcp.SetAndAdd("@Lastmodified", DateTime.Now, mcp);
+                this.InvokeIfRequired(code => mcp.DmpCmds());
+                mcp.Insert(qry);
 
-                    qry = @"
-    INSERT INTO `paramsys`
-    (`type`,`key`,`value`,lastmodified)
-    VALUES ('workstation','licenses',@Count,NOW());";
+                qry = @"
+INSERT INTO `paramsys`
+(`type`,`key`,`value`,lastmodified)
+VALUES ('workstation','licenses',@Count,NOW());";
 
-                    string qry2 = @"
-    SELECT
-        Count(*)
-    FROM `xclient`
-    ";
-                    int iCount = mcp.GetScalarInt(qry2);
+                string qry2 = @"
+SELECT
+    Count(*)
+FROM `xclient`
+";
+                int iCount = mcp.GetScalarInt(qry2);
 
-                    mcp.ClearParameters();
-                    mcp.SetAndAdd("@Count", iCount, mcp);
-                    mcp.Insert(qry);
+                mcp.ClearParameters();
+                mcp.SetAndAdd("@Count", iCount, mcp);
+                mcp.Insert(qry);
 
-                    this.InvokeIfRequired(code => m_LogP.rtbAdd($"Updating xoets tabs", false));
+                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Updating xoets tabs", false));
 
-                    qry = @"
-    UPDATE
-        `xoets`
-    SET
-        `xoe_tab` = 1";
-                    mcp.Update(qry);
-                    }
+                qry = @"
+UPDATE
+    `xoets`
+SET
+    `xoe_tab` = 1";
+                mcp.Update(qry);
+                }
             }
             catch (Exception ex)
             {
