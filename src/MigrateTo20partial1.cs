@@ -50,6 +50,7 @@ namespace MigrateToxLab20
 
             m_LogP.rtbAdd("STARTING AT: " + DateTime.Now.ToString(), false);
 
+            bool completed = false;
             await Task.Run(async () =>
             {
                 //  The await operator is applied to a task in an asynchronous method to suspend the execution.
@@ -134,7 +135,15 @@ namespace MigrateToxLab20
                 if (!await UpdateScanner()) return;
 
                 if (!await migrateReports()) return;
+
+                completed = true;
             });
+
+            if (!completed)
+            {
+                MessageBox.Show("The update has NOT been completed.  See the log for the step that failed.", "ERROR");
+                return;
+            }
 
             m_LogP.rtbAdd("ALL DONE AT: " + DateTime.Now.ToString(), false);
 

@@ -5,7 +5,7 @@ set -eo pipefail
 cd "$(dirname "$0")/.."
 export DEBIAN_FRONTEND=noninteractive
 apt-get update -qq
-apt-get install -y -qq mono-devel xvfb xauth libgdiplus mariadb-server >/dev/null
+apt-get install -y -qq mono-devel xvfb xauth libgdiplus mariadb-server xdotool >/dev/null
 bash stubs/db/start-db.sh
 dotnet build tests/MigrateToxLab20.Tests/MigrateToxLab20.Tests.csproj -nologo -v q
 runner=$(find "$(dotnet nuget locals global-packages -l | sed 's/^[^:]*: //')xunit.runner.console/2.9.3/tools/net472" -name xunit.console.exe)

@@ -160,7 +160,7 @@ namespace MigrateToxLab20
             });
             string sqlGetCount = "\r\nSELECT COUNT(*) AS TOTALNUMBEROFTABLES\r\n    FROM INFORMATION_SCHEMA.TABLES\r\n    WHERE TABLE_SCHEMA = '" + dbName + "';";
             var tblCount = MySqlCon.dtQuery(cn_, sqlGetCount);
-            if (tblCount.Rows.Count == 0)
+            if (tblCount.Rows.Count == 0 || tblCount.Rows[0].ToInt("TOTALNUMBEROFTABLES") == 0)
             {
                 return new DbBackupResp { Success = false, Message = $"{dbName} conains no tables" };
             }
@@ -188,7 +188,7 @@ namespace MigrateToxLab20
                 });
                 string sqlGetportalCount = "\r\nSELECT COUNT(*) AS TOTALNUMBEROFTABLES\r\n    FROM INFORMATION_SCHEMA.TABLES\r\n    WHERE TABLE_SCHEMA = '" + dbName + "';";
                 var ptblCount = MySqlCon.dtQuery(cn_, sqlGetportalCount);
-                if (ptblCount.Rows.Count == 0)
+                if (ptblCount.Rows.Count == 0 || ptblCount.Rows[0].ToInt("TOTALNUMBEROFTABLES") == 0)
                 {
                     return new DbBackupResp { Success = false, Message = $"{dbName} conains no tables" };
                 }
@@ -272,14 +272,14 @@ namespace MigrateToxLab20
                 {
                     if (drive.IsReady == true)
                     {
-                        if (drive.Name == "C:\\")
+                        if (drive.Name == Path.GetPathRoot(Path.GetFullPath(m_ProgramFilesPath)))
                         {
                             free = drive.AvailableFreeSpace;
                             driveSize = drive.TotalSize;
                         }
                     }
                 }
-                if ((dataSize + programSize) > (free + 1024000000))
+                if ((dataSize + programSize + 1024000000) > free)
                     return false;
                 return true;
             });
@@ -506,7 +506,8 @@ namespace MigrateToxLab20
         }
         private void Fg_Devices_AfterEdit(object sender, RowColEventArgs e)
         {
-            xWidgets.GenericComboBoxEx ce = (xWidgets.GenericComboBoxEx)fg_Devices.Cols[e.Col].Editor;
+            xWidgets.GenericComboBoxEx ce = fg_Devices.Cols[e.Col].Editor as xWidgets.GenericComboBoxEx;
+            if (ce == null) return;   // not the Facility column
             fg_Devices.Rows[e.Row]["FacilityId"] = ce.GetSelected(eBsAdditions.blank - 1);
         }
         private void btn_DevicesNext_Click(object sender, EventArgs e)

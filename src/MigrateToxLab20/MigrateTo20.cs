@@ -326,8 +326,12 @@ namespace MigrateToxLab20
                 }
 
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Reading the Facilities failed (" + ex.Message + ")."
+                                + "  Migration cannot be performed", "ERROR");
+                Environment.Exit(1);
+            }
 
             if (ApplicationExists(Path.Combine(m_ProgramFilesPath, "bin"), "xLab.exe"))
             {
@@ -344,8 +348,8 @@ namespace MigrateToxLab20
             string[] ver = this.GetVersionInfo();
             ver_major = ver[0].OtoInt();
             ver_minor = ver[1].OtoInt();
-            ver_build = ver[1].OtoInt();
-            if (ver_major >= 20 && ver_minor > 0)
+            ver_build = ver[2].OtoInt();
+            if (ver_major > 20 || ver_major == 20 && ver_minor > 0)
             {
                 MessageBox.Show("Your current Version of xLab is already at Version 20.1 or higher.  Migration cannot be performed", "ERROR");
                 Environment.Exit(1);
@@ -355,7 +359,10 @@ namespace MigrateToxLab20
         private void Fg_PickFacility_CellChecked(object sender, RowColEventArgs e)
         {
             DataRow dr = (DataRow)fg_PickFacility.Rows[e.Row]["object"];
-            m_DefaultFacility = dr.ToInt("fid", true);
+            bool picked = fg_PickFacility.Rows[e.Row]["Select"] is true;
+            for (int row = 1; row < fg_PickFacility.Rows.Count; row++)
+                if (row != e.Row) fg_PickFacility.Rows[row]["Select"] = false;   // one default facility
+            m_DefaultFacility = picked ? dr.ToInt("fid", true) : null;
         }
 
         private async void btn_ConfirmationNext_Click(object sender, EventArgs e)
@@ -455,6 +462,7 @@ namespace MigrateToxLab20
             catch (Exception ex)
             {
                 this.InvokeIfRequired(code => m_LogP.rtbAdd("Exception: " + ex.Message, false));
+                return false;
             }
 
             return true;

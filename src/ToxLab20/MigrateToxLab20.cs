@@ -65,7 +65,8 @@ namespace MigrateToxLab20
 
         private void Fg_Users_AfterEdit(object sender, RowColEventArgs e)
         {
-            GenericComboBoxEx aCombo = (GenericComboBoxEx)fg_Users.Cols[e.Col].Editor;
+            GenericComboBoxEx aCombo = fg_Users.Cols[e.Col].Editor as GenericComboBoxEx;
+            if (aCombo == null) return;   // not the Facility column
             fg_Users.Rows[e.Row]["FacilityId"] = aCombo.GetSelected(eBsAdditions.QuestionMarked);
         }
 
@@ -159,7 +160,8 @@ namespace MigrateToxLab20
 
         private void Fg_Locations_AfterEdit(object sender, RowColEventArgs e)
         {
-            GenericComboBoxEx aCombo = (GenericComboBoxEx)fg_Locations.Cols[e.Col].Editor;
+            GenericComboBoxEx aCombo = fg_Locations.Cols[e.Col].Editor as GenericComboBoxEx;
+            if (aCombo == null) return;   // not the Facility column
             fg_Locations.Rows[e.Row]["FacilityId"] = aCombo.GetSelected(eBsAdditions.QuestionMarked);
         }
 
@@ -254,7 +256,8 @@ namespace MigrateToxLab20
         }
         private void Fg_Physicians_AfterEdit(object sender, RowColEventArgs e)
         {
-            GenericComboBoxEx aCombo = (GenericComboBoxEx)fg_Physicians.Cols[e.Col].Editor;
+            GenericComboBoxEx aCombo = fg_Physicians.Cols[e.Col].Editor as GenericComboBoxEx;
+            if (aCombo == null) return;   // not the Facility column
             fg_Physicians.Rows[e.Row]["FacilityId"] = aCombo.GetSelected(eBsAdditions.QuestionMarked);
         }
         private void btn_PhysicianNext_Click(object sender, EventArgs e)
@@ -335,7 +338,8 @@ namespace MigrateToxLab20
 
         private void Fg_Clients_AfterEdit(object sender, RowColEventArgs e)
         {
-            GenericComboBoxEx aCombo = (GenericComboBoxEx)fg_Clients.Cols[e.Col].Editor;
+            GenericComboBoxEx aCombo = fg_Clients.Cols[e.Col].Editor as GenericComboBoxEx;
+            if (aCombo == null) return;   // not the Facility column
             fg_Clients.Rows[e.Row]["FacilityId"] = aCombo.GetSelected(eBsAdditions.QuestionMarked);
         }
 

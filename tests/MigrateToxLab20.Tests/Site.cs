@@ -22,11 +22,17 @@ namespace MigrateToxLab20.Tests
 
         public Site(string sqlBeforeStart = null)
         {
-            Sh("bash", $"\"{Repo}/stubs/site.sh\" \"{WorkDir}\"");
-            if (sqlBeforeStart != null) Exec(sqlBeforeStart);
+            LayOut(WorkDir, sqlBeforeStart);
             Environment.CurrentDirectory = WorkDir;
             Form = OnUi(() => { var f = new MigrateTo20(new string[0]); f.Show(); return f; });
             WaitFor(() => Log.Contains("Working Dir"), "the program's start");
+        }
+
+        // A fresh stand-in site in workDir (stubs/site.sh), then the given SQL on its database.
+        public static void LayOut(string workDir, string sqlBeforeStart = null)
+        {
+            Sh("bash", $"\"{Repo}/stubs/site.sh\" \"{workDir}\"");
+            if (sqlBeforeStart != null) Exec(sqlBeforeStart);
         }
 
         public void Dispose()
@@ -110,7 +116,7 @@ namespace MigrateToxLab20.Tests
             return File.Exists(file) ? File.ReadAllText(file) : "";
         }
 
-        private static void Sh(string exe, string args)
+        public static void Sh(string exe, string args)
         {
             var p = Process.Start(new ProcessStartInfo(exe, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
             string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();

@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using C1.Win.C1FlexGrid;
 using xWidgets;
@@ -35,9 +37,20 @@ namespace MigrateToxLab20.Tests
             }
         });
 
-        // Clicks the page's Next while something is unassigned (its label must show), assigns everything, clicks it again.
+        // What the grid raises after a user typed in row 1's text cell of column 1 (no editor): the facility stays as it was.
+        private static void EditText(Site s, string grid) => s.Do(() =>
+        {
+            var fg = s.Get<C1FlexGrid>(grid);
+            object facility = fg.Rows[1]["FacilityId"];
+            ((RowColEventHandler)typeof(C1FlexGrid).GetField("AfterEdit", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fg))(fg, new RowColEventArgs(1, 1));
+            Assert.Equal(facility, fg.Rows[1]["FacilityId"]);
+        });
+
+        // Edits a text cell, clicks the page's Next while something is unassigned (its label must show), assigns
+        // everything, clicks it again.
         private static void NextPage(Site s, string grid, int col, string next, string error, string nextPage)
         {
+            EditText(s, grid);
             s.Click(next);
             s.WaitFor(() => Visible(s, error), error);
             AssignAll(s, grid, col);
@@ -75,6 +88,25 @@ namespace MigrateToxLab20.Tests
                 Assert.False(Visible(s, "gb_PickFacility"));
                 s.Click("btn_Step1Cancel");
                 s.WaitFor(() => Site.OnUi(() => s.Form.IsDisposed || !s.Form.Visible), "the window to close");
+            }
+        }
+
+        [Fact]
+        public void Start_RefusesWhenTheFacilitiesCannotBeRead()
+        {
+            string work = Path.Combine(Path.GetTempPath(), "xlab-test-refusal");
+            Site.LayOut(work, "DROP TABLE facilities");
+            var program = Process.Start(new ProcessStartInfo("mono", $"\"{Site.Repo}/src/bin/Debug/net48/MigrateToxLab20.exe\"")
+                { WorkingDirectory = work, UseShellExecute = false });
+            try
+            {
+                Site.Sh("timeout", "60 xdotool search --sync --name ^ERROR$ windowfocus --sync key Return");   // the refusal's box
+                Assert.True(program.WaitForExit(30000), "the program to exit");
+                Assert.Equal(1, program.ExitCode);
+            }
+            finally
+            {
+                if (!program.HasExited) program.Kill();
             }
         }
 
@@ -257,10 +289,11 @@ namespace MigrateToxLab20.Tests
                 ChooseCustomer(s);
                 SetPort(s, "10030");
                 s.Click("button1");
-                s.WaitFor(() => s.Log.Contains("ALL DONE AT"), "the steps' end", 300);
+                Assert.Equal("The update has NOT been completed.  See the log for the step that failed.", s.CloseMessageBox(300));
                 string log = s.Log;
-                s.CloseMessageBox();
                 Assert.Contains("FAILED", log);
+                Assert.DoesNotContain("ALL DONE AT", log);
+                Assert.True(Site.OnUi(() => s.Form.Visible));   // the log stays on screen
                 Assert.Equal(1, Site.Count("SELECT COUNT(*) FROM xdataserver WHERE xds_name = 'SYNC-API'"));   // step 6 ran
                 Assert.Equal(0, Site.Count("SELECT COUNT(*) FROM versions WHERE ver_major = 20"));             // step 16 did not
             }

@@ -331,13 +331,14 @@ WHERE
 
         private string[] GetVersionInfo()
         {
-            var verAry = new[] { "0", "0" };
+            var verAry = new[] { "0", "0", "0" };
             try
             {
                 var dt = MySqlCon.dtQuery(m_DbRootCn, "SELECT * FROM `xLab`.`versions` Order By ver_dt DESC");
                 if (dt.Rows.Count == 0) return verAry;
                 verAry[0] = dt.Rows[0].ToDbString(@"ver_major");
                 verAry[1] = dt.Rows[0].ToDbString(@"ver_minor");
+                verAry[2] = dt.Rows[0].ToDbString(@"ver_build");
             }
             catch (Exception e)
             {
