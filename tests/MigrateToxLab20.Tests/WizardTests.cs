@@ -91,11 +91,13 @@ namespace MigrateToxLab20.Tests
             }
         }
 
-        [Fact]
-        public void Start_RefusesWhenTheFacilitiesCannotBeRead()
+        [Theory]
+        [InlineData("DROP TABLE facilities")]
+        [InlineData("INSERT INTO versions VALUES (3, 21, 0, 0, NOW())")]   // already past version 20
+        public void Start_RefusesWhenTheFacilitiesCannotBeReadOrTheVersionIsNewer(string sqlBeforeStart)
         {
             string work = Path.Combine(Path.GetTempPath(), "xlab-test-refusal");
-            Site.LayOut(work, "DROP TABLE facilities");
+            Site.LayOut(work, sqlBeforeStart);
             var program = Process.Start(new ProcessStartInfo("mono", $"\"{Site.Repo}/src/bin/Debug/net48/MigrateToxLab20.exe\"")
                 { WorkingDirectory = work, UseShellExecute = false });
             try
@@ -215,6 +217,14 @@ namespace MigrateToxLab20.Tests
                 SetPort(s, "10030");
                 s.Click("button1");
                 s.WaitFor(() => Visible(s, "gb_PickFacility"), "the facility pick panel");
+                s.Do(() =>
+                {
+                    var fg = s.Get<C1FlexGrid>("fg_PickFacility");
+                    fg.ClickCell(1, 1);   // Main Lab, then North Clinic: one row stays checked
+                    fg.ClickCell(2, 1);
+                    Assert.False(fg.Rows[1]["Select"] is true);
+                    fg.ClickCell(2, 1);   // unchecked: no default facility
+                });
                 s.Click("btn_PickFacility");
                 s.WaitFor(() => Visible(s, "lbl_PickFacilityError"), "the pick's refusal");
                 s.Do(() => s.Get<C1FlexGrid>("fg_PickFacility").ClickCell(1, 1));   // Main Lab
