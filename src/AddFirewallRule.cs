@@ -5,7 +5,7 @@ namespace MigrateToxLab20
 {
     public class AddFirewallRule
     {
-		public static string AddrRuleError = string.Empty;
+		public static string AddRuleError = string.Empty;
 
 		public static bool		AddFireWallRule( int port_, string RuleName_ )
 		{
@@ -19,7 +19,7 @@ namespace MigrateToxLab20
 			}
 			catch (Exception ex)
 			{
-				AddrRuleError = ex.Message;
+				AddRuleError = ex.Message;
 				return false;
 			}
 
@@ -41,7 +41,7 @@ namespace MigrateToxLab20
 			}
 			catch (Exception ex)
 			{
-				AddrRuleError = ex.Message;
+				AddRuleError = ex.Message;
 				return false;
 			}//end of try.
 

@@ -56,10 +56,10 @@ FROM
                     outPut.Add(itm);
                 }
                 // If the sample have an associated order location defined then create output item
-                var clintDto = PortalClientModel.Persistent.Find(c => c.location_id == sampleDto_.s_orderlocation);
-                if (clintDto != null)
+                var clientDto = PortalClientModel.Persistent.Find(c => c.location_id == sampleDto_.s_orderlocation);
+                if (clientDto != null)
                 {
-                    var device = DeviceModel.Persistent.Find(d => d.dev_guid == clintDto.ClientUid);
+                    var device = DeviceModel.Persistent.Find(d => d.dev_guid == clientDto.ClientUid);
                     // Only create a new output item if it does not already exist 
                     if (device != null && outPut.Find(me => me.so_devid == device.dev_id) == null)
                     {
@@ -130,11 +130,11 @@ FROM
                     // If the sample have an associated order location defined then create output item
                     if (sampleDto_.s_orderlocation.HasValue)
                     {
-                        var clintDto =
+                        var clientDto =
                             PortalClientModel.Persistent.Find(c => c.location_id == sampleDto_.s_orderlocation);
-                        if (clintDto != null)
+                        if (clientDto != null)
                         {
-                            var device = DeviceModel.Persistent.Find(d => d.dev_guid == clintDto.ClientUid);
+                            var device = DeviceModel.Persistent.Find(d => d.dev_guid == clientDto.ClientUid);
                             // Only create a new output item if it does not already exist 
                             if (device != null && oOutput.Find(me => me.oo_devid == device.dev_id && me.oo_oid == order.o_id) ==
                                 null)

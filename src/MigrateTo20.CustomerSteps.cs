@@ -140,19 +140,19 @@ SET
             string socketPort = m_wpdsSocketPort.ToString();
             try
             {
-                if (File.Exists(m_wbds_Settings_json))
+                if (File.Exists(m_wpds_Settings_json))
                 {
-                    CreateJson.Read(m_wbds_Settings_json);
+                    CreateJson.Read(m_wpds_Settings_json);
                     socketPort = CreateJson.WpDsToDictionary()["port_number"];
                 }
             }
             catch (Exception ex)
             {
-                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Exception reading {m_wbds_Settings_json}: {ex.Message}", true));
+                this.InvokeIfRequired(code => m_LogP.rtbAdd($"Exception reading {m_wpds_Settings_json}: {ex.Message}", true));
                 return false;
             }
-            this.InvokeIfRequired(code => m_LogP.rtbAdd($"Creating or Updating {m_wbds_Settings_json}", false));
-            if (!CreateJson.CreateWpDsSettings(m_wbds_Settings_json, socketPort))
+            this.InvokeIfRequired(code => m_LogP.rtbAdd($"Creating or Updating {m_wpds_Settings_json}", false));
+            if (!CreateJson.CreateWpDsSettings(m_wpds_Settings_json, socketPort))
             {
                 this.InvokeIfRequired(code => m_LogP.rtbAdd($"Exception creating appsettings:{Environment.NewLine}{CreateJson.JsonError}", true));
                 return false;
@@ -513,7 +513,7 @@ SET
                     mcp.NonQuery($"RENAME TABLE `interface`.`{dr.ToDbString("TABLE_NAME")}` TO `interface`.`if_{dr.ToDbString("TABLE_NAME")}`");
             });
 
-        private Task<bool> GetRedcapCredintials() =>
+        private Task<bool> GetRedcapCredentials() =>
             RunStep("Reading the REDCap credentials", mcp =>
             {
                 m_RedcapUrl = mcp.GetScalarString("SELECT `value` FROM paramsys WHERE `type` = 'redcap' AND `key` = 'url'") ?? string.Empty;

@@ -31,7 +31,7 @@ namespace MigrateToxLab20
             this.ntb_SyncServerPort = new xWidgets.numericTextBox();
             this.ckb_Backup = new CheckBox();
             this.btn_ConfirmationNext = new Button();
-            this.button1 = new Button();
+            this.btnContinue = new Button();
             this.btn_Step1Cancel = new Button();
             this.Pb_Download = new ProgressBar();
             this.rtb_Progress = new RichTextBox();
@@ -107,7 +107,7 @@ namespace MigrateToxLab20
             this.label15.AutoSize = true; this.label15.Location = new Point(14, 45); this.label15.Name = "label15"; this.label15.Text = "Backs up this site, moves xLab 19 to version 20, then assigns its records to facilities.";
             // gb_Migration (first page)
             this.gb_Migration.Location = new Point(12, 75); this.gb_Migration.Name = "gb_Migration"; this.gb_Migration.Size = new Size(978, 180); this.gb_Migration.Text = "Migration";
-            this.gb_Migration.Controls.AddRange(new Control[] { this.label7, this.label19, this.cb_UpdateCustomer, this.label10, this.ntb_SyncServerPort, this.ckb_Backup, this.btn_ConfirmationNext, this.btn_NextToDetail, this.button1, this.btn_Step1Cancel });
+            this.gb_Migration.Controls.AddRange(new Control[] { this.label7, this.label19, this.cb_UpdateCustomer, this.label10, this.ntb_SyncServerPort, this.ckb_Backup, this.btn_ConfirmationNext, this.btn_NextToDetail, this.btnContinue, this.btn_Step1Cancel });
             this.label7.AutoSize = true; this.label7.Location = new Point(20, 25); this.label7.Name = "label7"; this.label7.Text = "Select the customer whose update scripts to run and the SyncServer port, then click Migrate Customer.";
             this.label19.AutoSize = true; this.label19.Location = new Point(20, 60); this.label19.Name = "label19"; this.label19.Text = "Customer";
             this.cb_UpdateCustomer.DropDownStyle = ComboBoxStyle.DropDownList; this.cb_UpdateCustomer.Location = new Point(140, 57); this.cb_UpdateCustomer.Name = "cb_UpdateCustomer"; this.cb_UpdateCustomer.Size = new Size(300, 21);
@@ -116,8 +116,8 @@ namespace MigrateToxLab20
             this.ckb_Backup.AutoSize = true; this.ckb_Backup.Checked = true; this.ckb_Backup.Location = new Point(140, 125); this.ckb_Backup.Name = "ckb_Backup"; this.ckb_Backup.Text = "Backup";
             this.btn_ConfirmationNext.Location = new Point(580, 140); this.btn_ConfirmationNext.Name = "btn_ConfirmationNext"; this.btn_ConfirmationNext.Size = new Size(110, 28); this.btn_ConfirmationNext.Text = "Migrate";
             this.btn_ConfirmationNext.Click += this.btn_ConfirmationNext_Click;
-            this.button1.Location = new Point(700, 140); this.button1.Name = "button1"; this.button1.Size = new Size(130, 28); this.button1.Text = "Migrate Customer";
-            this.button1.Click += this.btnContinue_Click;
+            this.btnContinue.Location = new Point(700, 140); this.btnContinue.Name = "btnContinue"; this.btnContinue.Size = new Size(130, 28); this.btnContinue.Text = "Migrate Customer";
+            this.btnContinue.Click += this.btnContinue_Click;
             this.btn_Step1Cancel.Location = new Point(840, 140); this.btn_Step1Cancel.Name = "btn_Step1Cancel"; this.btn_Step1Cancel.Size = new Size(110, 28); this.btn_Step1Cancel.Text = "Cancel";
             this.btn_Step1Cancel.Click += this.btn_Step1Cancel_Click;
             // progress on the form

@@ -114,7 +114,7 @@ namespace MigrateToxLab20
 
                 if (!await RenameInterfaceDbTables()) return;
 
-                if (!await GetRedcapCredintials()) return;
+                if (!await GetRedcapCredentials()) return;
 
                 if (!await HandleRedCap()) return;
 

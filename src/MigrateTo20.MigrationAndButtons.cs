@@ -42,7 +42,7 @@ namespace MigrateToxLab20
             this.InvokeIfRequired(code => m_LogP.rtbAdd($"Creating Firewall Rule for SyncServer Port {port}", false));
             if (!AddFirewallRule.AddFireWallRule(port.Value, "SyncServer"))
             {
-                throw new ApplicationException($"Failed to add Firewall Rule for Port {port}: {AddFirewallRule.AddrRuleError}");
+                throw new ApplicationException($"Failed to add Firewall Rule for Port {port}: {AddFirewallRule.AddRuleError}");
             }
         }
 

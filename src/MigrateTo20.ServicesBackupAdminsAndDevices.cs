@@ -149,8 +149,8 @@ namespace MigrateToxLab20
                 gb_FacilityInfo.Visible = true;
         }
         private const string sqlCheckForPortal = "\r\nSELECT SCHEMA_NAME\r\n  FROM INFORMATION_SCHEMA.SCHEMATA\r\n WHERE SCHEMA_NAME = 'portal'";
-        private const string apendor = "_Def";
-        private const string sqlGetClients = $"\r\nSELECT\r\n    `db_name`\r\nFROM\r\n    `portal`.`clients`\r\nWHERE\r\n    `db_name` != '{apendor}'";
+        private const string defaultClientDb = "_Def";
+        private const string sqlGetClients = $"\r\nSELECT\r\n    `db_name`\r\nFROM\r\n    `portal`.`clients`\r\nWHERE\r\n    `db_name` != '{defaultClientDb}'";
         private async Task<DbBackupResp> DbBackup(string cn_, string backupPath)
         {
             string dbName = "xLab";

@@ -224,16 +224,16 @@ namespace MigrateToxLab20
 
             fg_Physicians.Cols["object"].Visible = false;
             fg_Physicians.Cols["FacilityId"].Visible = false;
-            foreach (PhysicianDto aLoc in PhysicianModel.Persistent)
+            foreach (PhysicianDto aPhysician in PhysicianModel.Persistent)
             {
                 fg_Physicians.Rows.Add();
-                fg_Physicians.Rows[fg_Physicians.Rows.Count - 1]["object"] = aLoc;
-                fg_Physicians.Rows[fg_Physicians.Rows.Count - 1]["fname"] = aLoc.doc_fname;
-                fg_Physicians.Rows[fg_Physicians.Rows.Count - 1]["lname"] = aLoc.doc_lname;
-                fg_Physicians.Rows[fg_Physicians.Rows.Count - 1]["Address"] = aLoc.doc_addr1;
-                fg_Physicians.Rows[fg_Physicians.Rows.Count - 1]["City"] = aLoc.doc_city;
-                fg_Physicians.Rows[fg_Physicians.Rows.Count - 1]["State"] = aLoc.doc_state;
-                if (!aLoc.doc_facility.HasValue)
+                fg_Physicians.Rows[fg_Physicians.Rows.Count - 1]["object"] = aPhysician;
+                fg_Physicians.Rows[fg_Physicians.Rows.Count - 1]["fname"] = aPhysician.doc_fname;
+                fg_Physicians.Rows[fg_Physicians.Rows.Count - 1]["lname"] = aPhysician.doc_lname;
+                fg_Physicians.Rows[fg_Physicians.Rows.Count - 1]["Address"] = aPhysician.doc_addr1;
+                fg_Physicians.Rows[fg_Physicians.Rows.Count - 1]["City"] = aPhysician.doc_city;
+                fg_Physicians.Rows[fg_Physicians.Rows.Count - 1]["State"] = aPhysician.doc_state;
+                if (!aPhysician.doc_facility.HasValue)
                 {
                     if (!m_DefaultFacility.HasValue)
                     {
@@ -246,9 +246,9 @@ namespace MigrateToxLab20
                 }
                 else
                 {
-                    fg_Physicians.Rows[fg_Physicians.Rows.Count - 1]["FacilityId"] = aLoc.doc_facility;
+                    fg_Physicians.Rows[fg_Physicians.Rows.Count - 1]["FacilityId"] = aPhysician.doc_facility;
                 }
-                fg_Physicians.Rows[fg_Physicians.Rows.Count - 1]["Facility"] = SetFacility(aLoc.doc_facility);
+                fg_Physicians.Rows[fg_Physicians.Rows.Count - 1]["Facility"] = SetFacility(aPhysician.doc_facility);
             }
             fg_Physicians.AutoSizeCols();
             fg_Physicians.ExtendLastCol = true;
@@ -283,17 +283,17 @@ namespace MigrateToxLab20
             m_LogP.rtbAdd("Updating Physicians", false);
             for (int i = 1; i < fg_Physicians.Rows.Count; i++)
             {
-                PhysicianDto aLoc = (PhysicianDto)fg_Physicians.Rows[i]["object"];
-                aLoc.Status = eStatus.Changed;
+                PhysicianDto aPhysician = (PhysicianDto)fg_Physicians.Rows[i]["object"];
+                aPhysician.Status = eStatus.Changed;
                 if (!m_DefaultFacility.HasValue)
                 {
-                    aLoc.doc_facility = fg_Physicians.Rows[i]["FacilityId"].OtoInt();
+                    aPhysician.doc_facility = fg_Physicians.Rows[i]["FacilityId"].OtoInt();
                 }
                 else
                 {
-                    aLoc.doc_facility = m_DefaultFacility;
+                    aPhysician.doc_facility = m_DefaultFacility;
                 }
-                m_LogP.rtbAdd("Physician " + aLoc.doc_fname + " " + aLoc.doc_lname, false);
+                m_LogP.rtbAdd("Physician " + aPhysician.doc_fname + " " + aPhysician.doc_lname, false);
             }
         }
         private void SetupFgClients()

@@ -105,7 +105,7 @@ namespace MigrateToxLab20
         private Button btn_DevicesNext;
         private Label label3;
         private C1FlexGrid fg_Devices;
-        private Button button1;
+        private Button btnContinue;
         private C1FlexGrid c1FlexGrid1;
         private Label label19;
         private ComboBox cb_UpdateCustomer;
@@ -138,7 +138,7 @@ namespace MigrateToxLab20
         private int m_wpdsSocketPort = 10020;
         private string m_wpdsUrl = Environment.MachineName;
         private string m_WebPortal_json = string.Empty;
-        private string m_wbds_Settings_json = string.Empty;
+        private string m_wpds_Settings_json = string.Empty;
         private string m_WebPortal_app = string.Empty;
         private int ver_major = -1;
         private int ver_minor = -1;
@@ -259,7 +259,7 @@ namespace MigrateToxLab20
             //---------------------------------------------------------
             m_WebPortal_app = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "TorsaLor", "WpDsPortal", "app");
             m_WebPortal_json = Path.Combine(m_WebPortal_app, "appsettings.Production.json");
-            m_wbds_Settings_json = Path.Combine(m_WebPortal_app, "wpds-settings.json");
+            m_wpds_Settings_json = Path.Combine(m_WebPortal_app, "wpds-settings.json");
             Directory.CreateDirectory(m_PortalBackup);
 
             //---------------------------------------------------------
@@ -372,10 +372,10 @@ namespace MigrateToxLab20
             m_LogP.IncProgress();
             await RunMigration();
             m_LogP.IncProgress();
-            string dtUtf = await CreateUtf8Script(m_DbRootCn);
-            if (System.IO.File.Exists(dtUtf))
+            string utf8Script = await CreateUtf8Script(m_DbRootCn);
+            if (System.IO.File.Exists(utf8Script))
             {
-                RunUtf8Update(dtUtf);
+                RunUtf8Update(utf8Script);
             }
             StartServices();
         }
@@ -471,7 +471,7 @@ namespace MigrateToxLab20
         private async Task<string> CreateUtf8Script(string cn_)
         {
             MySqlCon dbApi = new MySqlCon();
-            string temp_dt = Path.Combine(@"C:\ProgramData\TorsaLor", @"Migration", "xLabUtf.sql");
+            string scriptPath = Path.Combine(@"C:\ProgramData\TorsaLor", @"Migration", "xLabUtf.sql");
             try
             {
                 if (!Directory.Exists(Path.Combine(@"C:\ProgramData\TorsaLor", @"Migration")))
@@ -499,15 +499,15 @@ namespace MigrateToxLab20
                 this.InvokeIfRequired(code => m_LogP.rtbAdd("SET FOREIGN_KEY_CHECKS=0", false));
                 sb.AppendLine("SET FOREIGN_KEY_CHECKS=1;");
 
-                this.InvokeIfRequired(code => m_LogP.rtbAdd("Writing Script to " + temp_dt, false));
-                File.WriteAllText(temp_dt, sb.ToString());
+                this.InvokeIfRequired(code => m_LogP.rtbAdd("Writing Script to " + scriptPath, false));
+                File.WriteAllText(scriptPath, sb.ToString());
             }
             catch (Exception ex)
             {
                 this.InvokeIfRequired(code => m_LogP.rtbAdd("Error: " + ex.Message, true));
                 return string.Empty;
             }
-            return temp_dt;
+            return scriptPath;
         }
 
         #endregion

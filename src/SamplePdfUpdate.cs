@@ -18,7 +18,7 @@ namespace MigrateToxLab20
             /*
             * Upgrade existing Sample PDFs. need it to happen here "UpdateSamplePdfs" before the file path changes to incorporate the Analyte_group pdf logic.
             */
-            using (MySqlClientProxy htb1 = new MySqlClientProxy())
+            using (MySqlClientProxy mcp = new MySqlClientProxy())
             {
                 string qry = @"
 Select 
@@ -27,7 +27,7 @@ FROM
     `samplepdf`
 Where
     `sid` IS NOT NULL";
-                dt = htb1.DtQuery(qry);
+                dt = mcp.DtQuery(qry);
 
                 foreach (DataRow dr in dt.Rows)
                 {
@@ -40,14 +40,14 @@ WHERE
     `s_id` = {0}
 ", dr.ToInt("sid",true));
 
-                   string accno = htb1.GetScalarString(qry);
+                   string accno = mcp.GetScalarString(qry);
                     // Create the path that the file should be stored in
-                    string stableDir = SamplePdfModel.AttachmentFullPath(dr.ToDbString("file"), accno);
+                    string stablePath = SamplePdfModel.AttachmentFullPath(dr.ToDbString("file"), accno);
 
                     var newPdf = new SamplePdfDto
                     {
                         key = accno,
-                        file = stableDir,
+                        file = stablePath,
                         exclude = false,
                         idx = dr.ToInt("idx",true)
                     };
@@ -61,13 +61,13 @@ WHERE
     `idx` = {0}
 ", dr.ToInt("idx",true));
 
-                    DataTable DtPath = htb1.DtQuery(qry);
+                    DataTable dtData = mcp.DtQuery(qry);
 
 
-                    var sourceBytes = (byte[])DtPath.Rows[0]["Data_"];
-                    int byteLenta = sourceBytes.Length;
-                    Data_ = new byte[byteLenta];
-                    Buffer.BlockCopy(sourceBytes, 0, Data_, 0, byteLenta);
+                    var sourceBytes = (byte[])dtData.Rows[0]["Data_"];
+                    int byteCount = sourceBytes.Length;
+                    Data_ = new byte[byteCount];
+                    Buffer.BlockCopy(sourceBytes, 0, Data_, 0, byteCount);
                     var streamPath = new MemoryStream(Data_);
                     newPdf.stream = new MemoryStream(Data_);
                     SamplePdfModel.ToPdf(newPdf);
@@ -82,17 +82,17 @@ SET
 WHERE
     `idx` = @IDX
 ";
-                    htb1.ClearParameters();
-                    htb1.SetAndAdd("@Key", newPdf.key, htb1);
-                    htb1.SetAndAdd("@File", newPdf.file, htb1);
-                    htb1.SetAndAdd("@Exclude", newPdf.exclude, htb1);
-                    htb1.SetAndAdd("@IDX", newPdf.idx, htb1);
+                    mcp.ClearParameters();
+                    mcp.SetAndAdd("@Key", newPdf.key, mcp);
+                    mcp.SetAndAdd("@File", newPdf.file, mcp);
+                    mcp.SetAndAdd("@Exclude", newPdf.exclude, mcp);
+                    mcp.SetAndAdd("@IDX", newPdf.idx, mcp);
 
-                    if (htb1.Update(qry))
+                    if (mcp.Update(qry))
                     {
                         // store it off..
                         newPdf.stream.Seek(0, SeekOrigin.Begin);
-                        htb1.PushAttachment(newPdf.file, newPdf.stream);
+                        mcp.PushAttachment(newPdf.file, newPdf.stream);
                     }
                 }
 
@@ -111,7 +111,7 @@ SELECT
 FROM samplereports 
 GROUP BY accno 
 ORDER BY accno;";
-                DataTable dsRpt = htb1.DtQuery(qry);
+                DataTable dsRpt = mcp.DtQuery(qry);
 
                 foreach (DataRow dr in dsRpt.Rows)
                 {

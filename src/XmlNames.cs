@@ -7,7 +7,7 @@ namespace MigrateToxLab20
     {
         public const string QueryServer = "QueryServer";
         public const string QueryClient = "QueryClient";
-        public const string DateServer = "DataServer";
+        public const string DataServer = "DataServer";
         public const string SyncServer = "SyncServer";
         public const string Xlab = "xLab";
     }

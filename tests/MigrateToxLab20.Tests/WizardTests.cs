@@ -84,7 +84,7 @@ namespace MigrateToxLab20.Tests
             {
                 Assert.Contains("Acme", s.Get<ComboBox>("cb_UpdateCustomer").Items.Cast<object>());
                 Assert.Equal(3, s.Get<C1FlexGrid>("fg_PickFacility").Rows.Count);   // caption + two facilities
-                Assert.Equal("Migrate Customer", s.Get<Button>("button1").Text);
+                Assert.Equal("Migrate Customer", s.Get<Button>("btnContinue").Text);
                 Assert.False(Visible(s, "gb_PickFacility"));
                 s.Click("btn_Step1Cancel");
                 s.WaitFor(() => Site.OnUi(() => s.Form.IsDisposed || !s.Form.Visible), "the window to close");
@@ -215,7 +215,7 @@ namespace MigrateToxLab20.Tests
             {
                 ChooseCustomer(s);
                 SetPort(s, "10030");
-                s.Click("button1");
+                s.Click("btnContinue");
                 s.WaitFor(() => Visible(s, "gb_PickFacility"), "the facility pick panel");
                 s.Do(() =>
                 {
@@ -230,7 +230,7 @@ namespace MigrateToxLab20.Tests
                 s.Do(() => s.Get<C1FlexGrid>("fg_PickFacility").ClickCell(1, 1));   // Main Lab
                 s.Click("btn_PickFacility");
                 s.WaitFor(() => !Visible(s, "gb_PickFacility"), "the pick panel to close");
-                s.Click("button1");
+                s.Click("btnContinue");
                 s.WaitFor(() => s.Log.Contains("ALL DONE AT"), "the steps' end", 300);
                 string log = s.Log;
                 Assert.Equal("The update has been completed", s.CloseMessageBox());
@@ -278,10 +278,10 @@ namespace MigrateToxLab20.Tests
         {
             using (var s = new Site())
             {
-                s.Click("button1");
+                s.Click("btnContinue");
                 Assert.Equal("You must select a Customer to update!", s.CloseMessageBox());
                 ChooseCustomer(s);
-                s.Click("button1");
+                s.Click("btnContinue");
                 s.WaitFor(() => Error(s, "ntb_SyncServerPort") != "", "the port's mark (Migrate Customer)");
                 Assert.False(Visible(s, "gb_PickFacility"));
                 s.Do(() => s.Get<ErrorProvider>("err").SetError(s.Get<Control>("ntb_SyncServerPort"), ""));
@@ -298,7 +298,7 @@ namespace MigrateToxLab20.Tests
             {
                 ChooseCustomer(s);
                 SetPort(s, "10030");
-                s.Click("button1");
+                s.Click("btnContinue");
                 Assert.Equal("The update has NOT been completed.  See the log for the step that failed.", s.CloseMessageBox(300));
                 string log = s.Log;
                 Assert.Contains("FAILED", log);
