@@ -372,7 +372,6 @@ WHERE
                     ]
                 )
             );
-            nulVal = null;
             fsCb.Set(nulVal, eBsAdditions.eSelect);
             return fsCb;
         }

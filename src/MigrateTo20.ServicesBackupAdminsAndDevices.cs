@@ -23,7 +23,6 @@ namespace MigrateToxLab20
 
         private bool StopService()
         {
-            bool result;
             try
             {
                 this.InvokeIfRequired((code) =>
@@ -60,12 +59,10 @@ namespace MigrateToxLab20
                 });
                 return false;
             }
-            result = true;
-            return result;
+            return true;
         }
         private bool StartServices()
         {
-            bool result;
             try
             {
                 m_LogP.rtbAdd($"Starting QueryServer Service if it is installed", false);
@@ -86,8 +83,7 @@ namespace MigrateToxLab20
                 m_LogP.rtbAdd($"Failed to start one of the services\r\n{err.Message}", true);
                 return false;
             }
-            result = true;
-            return result;
+            return true;
         }
         #endregion
         #region update files

@@ -226,7 +226,6 @@ namespace MigrateToxLab20
             m_TorsaLorProgramPath = Path.Combine(m_ProgramFilesPath, "TorsaLor");
             m_ProgramDataBackup = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "xLabDataBackup");
             m_ProgramFilesBackup = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "xLabProgramBackup");
-            var executionPath = Application.ExecutablePath;
             m_Redistributables = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "TorsaLor", "Version20");
             //---------------------------------------------------------
             //  Logging
@@ -276,9 +275,9 @@ namespace MigrateToxLab20
                 else if (dtf.Rows.Count > 1)
                 {
                     bool PickFacility = false;
-                    foreach (var r in dtf.Rows)
+                    foreach (DataRow r in dtf.Rows)
                     {
-                        int? ft = ((DataRow)r).ToInt("ftype", true);
+                        int? ft = r.ToInt("ftype", true);
                         if (ft == 1) //command center facility
                         {
                             PickFacility = false;
@@ -299,9 +298,8 @@ namespace MigrateToxLab20
                         fg_PickFacility.Rows[0]["Address"] = "Address";
                         fg_PickFacility.Cols[0].Visible = false;
                         fg_PickFacility.Cols["Select"].DataType = typeof(bool);
-                        foreach (var r in dtf.Rows)
+                        foreach (DataRow dr in dtf.Rows)
                         {
-                            DataRow dr = (DataRow)r;
                             fg_PickFacility.Rows.Add();
                             fg_PickFacility.Rows[fg_PickFacility.Rows.Count - 1]["object"] = dr;
                             fg_PickFacility.Rows[fg_PickFacility.Rows.Count - 1]["Select"] = false;
@@ -492,7 +490,7 @@ namespace MigrateToxLab20
 
                 foreach (DataRow dr in dt.Rows)
                 {
-                    string sqlscript = ((DataRow)dr).ToDbString("script");
+                    string sqlscript = dr.ToDbString("script");
                     sb.AppendLine(sqlscript);
                 }
 

@@ -68,7 +68,6 @@ WHERE
                     int byteCount = sourceBytes.Length;
                     Data_ = new byte[byteCount];
                     Buffer.BlockCopy(sourceBytes, 0, Data_, 0, byteCount);
-                    var streamPath = new MemoryStream(Data_);
                     newPdf.stream = new MemoryStream(Data_);
                     SamplePdfModel.ToPdf(newPdf);
 
@@ -131,7 +130,6 @@ ORDER BY accno;";
                     int byteCount = ((byte[])dr["report"]).Length;
                     Data_ = new byte[byteCount];
                     Buffer.BlockCopy(((byte[])dr["report"]), 0, Data_, 0, byteCount);
-                    var streamPath = new MemoryStream(Data_);
                     newPdf.stream = new MemoryStream(Data_);
                     SamplePdfModel.ToPdf(newPdf);
                     SamplePdfModel.InsertOrUpdate(newPdf);
