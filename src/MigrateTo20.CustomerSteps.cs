@@ -266,7 +266,7 @@ SELECT
 FROM
     xdataserver
 WHERE
-    xds_port = '10000'
+    xds_port = '{m_DsPort}'
 ";
 
                 DataTable dtxDataServer = mcp.DtQuery(qry);
@@ -294,7 +294,7 @@ WHERE
                 mcp.ClearParameters();
                 mcp.SetAndAdd("@Guid", myGuid, mcp);
                 mcp.SetAndAdd("@URL", dtxDataServer.Rows[0].ToDbString("xds_ip"), mcp);
-                mcp.SetAndAdd("@Port", "3306", mcp);
+                mcp.SetAndAdd("@Port", m_MySqlPortI.ToString(), mcp);
                 mcp.SetAndAdd("@DtCreated", DateTime.Now, mcp);
                 mcp.SetAndAdd("@Name", "XLABDB", mcp);
                 mcp.SetAndAdd("@Tls", false, mcp);
@@ -305,7 +305,7 @@ WHERE
                 mcp.ClearParameters();
                 mcp.SetAndAdd("@Guid", Guid.NewGuid().ToString("B"), mcp);
                 mcp.SetAndAdd("@URL", dtxDataServer.Rows[0].ToDbString("xds_ip"), mcp);
-                mcp.SetAndAdd("@Port", "10020", mcp);
+                mcp.SetAndAdd("@Port", m_wpdsSocketPort.ToString(), mcp);
                 mcp.SetAndAdd("@DtCreated", DateTime.Now, mcp);
                 mcp.SetAndAdd("@Name", "WPDS", mcp);
                 mcp.SetAndAdd("@Tls", true, mcp);
