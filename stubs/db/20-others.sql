@@ -1,5 +1,6 @@
--- Stand-ins for the site's other databases: stat (#4 drops its tables), interface (#25 adds hl7messages.msg_facility,
--- #28 renames the tables to if_*), portal (DbBackup and the portal scripts read clients.db_name; '_Def' is skipped)
+-- Stand-ins for the site's other databases: stat (RemoveTablesFromStatDatabase drops its tables), interface
+-- (InterfaceDbUpdate adds hl7messages.msg_facility, RenameInterfaceDbTables renames the tables to if_*), portal
+-- (DbBackup and the portal scripts read clients.db_name; '_Def' is skipped)
 -- and the one web-portal client database wpclient_acme (C-2020-09-22-1.sql runs on it).
 DROP DATABASE IF EXISTS stat;
 CREATE DATABASE stat CHARACTER SET latin1;

@@ -240,35 +240,35 @@ namespace MigrateToxLab20.Tests
                 Assert.DoesNotContain("FAILED", log);
                 foreach (var (sql, expected) in new[]
                 {
-                    ("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = 'stat'", 0L),                                   // 4
-                    ("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = 'xLab' AND (TABLE_NAME LIKE 'stat\\_%' OR TABLE_NAME LIKE '%\\_old' OR TABLE_NAME LIKE '%\\_bak')", 0L),   // 5, 7
-                    ("SELECT COUNT(*) FROM xdataserver WHERE xds_name = 'SYNC-API' AND xds_port = '10030' OR xds_name = 'REDCAP' AND xds_guid = '0123456789ABCDEF0123456789ABCDEF'", 2L),   // 6, 29, 30
+                    ("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = 'stat'", 0L),                                   // RemoveTablesFromStatDatabase
+                    ("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = 'xLab' AND (TABLE_NAME LIKE 'stat\\_%' OR TABLE_NAME LIKE '%\\_old' OR TABLE_NAME LIKE '%\\_bak')", 0L),   // DropStatTables, RemoveObsoleteTables
+                    ("SELECT COUNT(*) FROM xdataserver WHERE xds_name = 'SYNC-API' AND xds_port = '10030' OR xds_name = 'REDCAP' AND xds_guid = '0123456789ABCDEF0123456789ABCDEF'", 2L),   // CreateSyncApiUrl, GetRedcapCredentials, HandleRedCap
                     ("SELECT COUNT(*) FROM paramsys WHERE `type` = 'redcap'", 0L),
-                    ("SELECT COUNT(*) FROM acme_panels WHERE ap_name = 'Acme Tox Panel'", 1L),                                         // 8
-                    ("SELECT `value` FROM paramsys WHERE `type` = 'ports' AND `key` = 'SyncServer'", 10030L),                           // 9
-                    ("SELECT COUNT(*) FROM samplepdf WHERE `key` IN ('A0003', 'A0004')", 2L),                                           // 11
-                    ("SELECT COUNT(*) FROM samplereports", 0L),                                                                         // 39
-                    ("SELECT COUNT(*) FROM devices WHERE dev_facility IS NULL OR dev_facility = 0", 0L),                               // 12
-                    ("SELECT COUNT(*) FROM xclient WHERE xclient_facility = 1", 2L),                                                    // 12, 26
-                    ("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = 'xLab' AND TABLE_TYPE = 'BASE TABLE' AND ENGINE <> 'InnoDB'", 0L),   // 14
-                    ("SELECT COUNT(*) FROM versions WHERE ver_major = 20 AND ver_minor = 0", 1L),                                       // 16
-                    ("SELECT COUNT(*) FROM container WHERE cont_sid = 99", 0L),                                                         // 17
-                    ("SELECT r_operatorid FROM results WHERE r_id = 1", 2L),                                                            // 15, 18
-                    ("SELECT COUNT(*) FROM automation a, patients p, inventory i WHERE a.au_facility IS NULL OR p.pat_facility IS NULL OR i.inv_facility IS NULL", 0L),   // 19, 22, 31
-                    ("SELECT rt_facility FROM runticket WHERE rt_id = 1", 2L),                                                          // 20
-                    ("SELECT COUNT(*) FROM refrngnum WHERE refrng_dev = -3", 2L),                                                       // 21
-                    ("SELECT (SELECT COUNT(*) FROM jobbatch) + (SELECT COUNT(*) FROM printerque)", 0L),                                 // 23, 24
-                    ("SELECT COUNT(*) FROM interface.if_hl7messages WHERE msg_facility = 1", Site.Count("SELECT COUNT(*) FROM interface.if_hl7messages")),   // 25, 28
-                    ("SELECT COUNT(*) FROM users WHERE urole IS NULL", 0L),                                                             // 27
-                    ("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = 'xLab' AND TABLE_NAME IN ('fields', 'offline', 'hl7log')", 2L),   // 32, 34, 35
-                    ("SELECT COUNT(*) FROM orders WHERE o_sid = 1 AND o_collected = 1 AND o_collectedby = 'BT'", 2L),                  // 36
-                    ("SELECT COUNT(*) FROM patients WHERE BINARY pat_lname IN ('Smith', 'Jones', 'Durand')", 3L),   // 37
-                    ("SELECT COUNT(*) FROM xrsars WHERE x_devid = 2", 2L),                                                              // 38
+                    ("SELECT COUNT(*) FROM acme_panels WHERE ap_name = 'Acme Tox Panel'", 1L),                                         // RunUpdateScripts
+                    ("SELECT `value` FROM paramsys WHERE `type` = 'ports' AND `key` = 'SyncServer'", 10030L),                           // ModifyPortNumbers
+                    ("SELECT COUNT(*) FROM samplepdf WHERE `key` IN ('A0003', 'A0004')", 2L),                                           // UpdateSamplePdf
+                    ("SELECT COUNT(*) FROM samplereports", 0L),                                                                         // migrateReports
+                    ("SELECT COUNT(*) FROM devices WHERE dev_facility IS NULL OR dev_facility = 0", 0L),                               // RepairFacilityFunctions
+                    ("SELECT COUNT(*) FROM xclient WHERE xclient_facility = 1", 2L),                                                    // RepairFacilityFunctions, Fix10960
+                    ("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = 'xLab' AND TABLE_TYPE = 'BASE TABLE' AND ENGINE <> 'InnoDB'", 0L),   // UpdateTableEngines
+                    ("SELECT COUNT(*) FROM versions WHERE ver_major = 20 AND ver_minor = 0", 1L),                                       // DoRestoreDatabase20
+                    ("SELECT COUNT(*) FROM container WHERE cont_sid = 99", 0L),                                                         // ApplyDataBaseFixes
+                    ("SELECT r_operatorid FROM results WHERE r_id = 1", 2L),                                                            // DoRecalculateOperator1, DoRecalculateOperatorId
+                    ("SELECT COUNT(*) FROM automation a, patients p, inventory i WHERE a.au_facility IS NULL OR p.pat_facility IS NULL OR i.inv_facility IS NULL", 0L),   // DoRepairFacilityAutomation, UpdatePatient, UpdateInventory
+                    ("SELECT rt_facility FROM runticket WHERE rt_id = 1", 2L),                                                          // UpdateRunTicket
+                    ("SELECT COUNT(*) FROM refrngnum WHERE refrng_dev = -3", 2L),                                                       // UpdateAnalysis
+                    ("SELECT (SELECT COUNT(*) FROM jobbatch) + (SELECT COUNT(*) FROM printerque)", 0L),                                 // HandleJobBatch, HandlePrinterQue
+                    ("SELECT COUNT(*) FROM interface.if_hl7messages WHERE msg_facility = 1", Site.Count("SELECT COUNT(*) FROM interface.if_hl7messages")),   // InterfaceDbUpdate, RenameInterfaceDbTables
+                    ("SELECT COUNT(*) FROM users WHERE urole IS NULL", 0L),                                                             // SetDefaultUserRoleMarker
+                    ("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = 'xLab' AND TABLE_NAME IN ('fields', 'offline', 'hl7log')", 2L),   // CreateFieldsTable, CreateOfflineTable, DropHl7LogTable
+                    ("SELECT COUNT(*) FROM orders WHERE o_sid = 1 AND o_collected = 1 AND o_collectedby = 'BT'", 2L),                  // Update_MoveSamples
+                    ("SELECT COUNT(*) FROM patients WHERE BINARY pat_lname IN ('Smith', 'Jones', 'Durand')", 3L),   // Update_PatientTable_capitalize_names
+                    ("SELECT COUNT(*) FROM xrsars WHERE x_devid = 2", 2L),                                                              // UpdateScanner
                 })
                     Assert.True(Site.Count(sql) == expected, sql);
                 Assert.True(File.Exists(Path.Combine(s.WorkDir, "C:\\", "Program Files", "TorsaLor", "xQueryServer", "bin", "QueryServer.exe")));
                 Assert.True(File.Exists(Path.Combine(Site19, "WpDsPortal", "app", "wpds-settings.json")));
-                foreach (string key in new[] { "A0001", "A0004" })   // a v19 sample PDF and a report turned into one (step 11)
+                foreach (string key in new[] { "A0001", "A0004" })   // a v19 sample PDF and a report turned into one (UpdateSamplePdf)
                     Assert.True(File.Exists((string)Site.Scalar($"SELECT `file` FROM samplepdf WHERE `key` = '{key}'")), key);
             }
         }
@@ -293,7 +293,7 @@ namespace MigrateToxLab20.Tests
         [Fact]
         public void MigrateCustomer_AFailingStepStopsTheChain()
         {
-            // One facility: it is the default without the pick panel. No paramsys: step 9 fails.
+            // One facility: it is the default without the pick panel. No paramsys: ModifyPortNumbers fails.
             using (var s = new Site("DELETE FROM facilities WHERE fid = 2; DROP TABLE paramsys"))
             {
                 ChooseCustomer(s);
@@ -304,8 +304,8 @@ namespace MigrateToxLab20.Tests
                 Assert.Contains("FAILED", log);
                 Assert.DoesNotContain("ALL DONE AT", log);
                 Assert.True(Site.OnUi(() => s.Form.Visible));   // the log stays on screen
-                Assert.Equal(1, Site.Count("SELECT COUNT(*) FROM xdataserver WHERE xds_name = 'SYNC-API'"));   // step 6 ran
-                Assert.Equal(0, Site.Count("SELECT COUNT(*) FROM versions WHERE ver_major = 20"));             // step 16 did not
+                Assert.Equal(1, Site.Count("SELECT COUNT(*) FROM xdataserver WHERE xds_name = 'SYNC-API'"));   // CreateSyncApiUrl ran
+                Assert.Equal(0, Site.Count("SELECT COUNT(*) FROM versions WHERE ver_major = 20"));             // DoRestoreDatabase20 did not
             }
         }
     }
