@@ -102,7 +102,8 @@ namespace MigrateToxLab20.Tests
                 { WorkingDirectory = work, UseShellExecute = false });
             try
             {
-                Site.Sh("timeout", "60 xdotool search --sync --name ^ERROR$ windowfocus --sync key Return");   // the refusal's box
+                // the refusal's box: focus fails until the window is viewable, so try again
+                Site.Sh("bash", "-c \"for i in $(seq 60); do xdotool search --name '^ERROR$' windowfocus --sync key Return && exit 0; sleep 1; done; exit 1\"");
                 Assert.True(program.WaitForExit(30000), "the program to exit");
                 Assert.Equal(1, program.ExitCode);
             }
